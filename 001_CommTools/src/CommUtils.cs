@@ -332,7 +332,7 @@ namespace CommTools
 
         public static string GetDateTime()
         {
-            return string.Format("{0:yyyy-MM-dd hh:mm:ss}", DateTime.Now);
+            return string.Format("{0:yyyy-MM-dd HH:mm:ss}", DateTime.Now);
         }
 
 

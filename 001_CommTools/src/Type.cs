@@ -121,4 +121,33 @@ namespace CommTools
         Windows81,
         Unknown
     }
+
+    // LogLevel: 日志级别, 由低到高; Off 表示不记录任何日志
+    public enum LogLevel
+    {
+        Trace,
+        Debug,
+        Info,
+        Warn,
+        Error,
+        Fatal,
+        Off
+    }
+
+    // CopyMethod: 目标文件已存在时的复制方式
+    public enum CopyMethod
+    {
+        Overwrite,
+        SkipIfExisted,
+        CopyIfNewerOrNotExist
+    }
+
+    // DriveLetter: 分区的盘符, None 表示不分配, Auto 表示自动分配
+    public enum DriveLetter
+    {
+        None,
+        Auto,
+        A, B, C, D, E, F, G, H, I, J, K, L, M,
+        N, O, P, Q, R, S, T, U, V, W, X, Y, Z
+    }
 }
