@@ -19,7 +19,7 @@ namespace CommTools
 
         public void Rem(string comment)
         {
-            _scriptList.Add(comment);
+            _scriptList.Add("rem " + comment);
         }
 
         public void AssignLetter(DriveLetter letter)
