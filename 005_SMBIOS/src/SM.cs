@@ -143,16 +143,15 @@ namespace SMBIOS
                 // past the formatted part of the current structure.
                 byte[] aleftSMBIOSData = new byte[size + 1];
                 Array.Copy(aSMBIOSData, length, aleftSMBIOSData, 0, size - length);
+                int consumed = 0;
                 for (int i = 0; true; i++)
                 {
                     if (aleftSMBIOSData[i] == 00 && aleftSMBIOSData[i + 1] == 00)
                     {
                         len = len + length + i + 2;
-                        // Shifts the table left by the size of the structure just consumed. After
-                        // this, index 0 is the start of the following structure, so the type tests
-                        // below read that one. For example, a formatted length of 27 with 20
-                        // string bytes before the double zero moves the table by 27 + 20 + 2 = 49.
-                        Array.Copy(aSMBIOSData, length + i + 2, aSMBIOSData, 0, size - (length + i + 2));
+                        // The size of the structure: a formatted length of 27 with 20 string
+                        // bytes before the double zero gives 27 + 20 + 2 = 49.
+                        consumed = length + i + 2;
                         break;
                     }
                 }
@@ -213,10 +212,10 @@ namespace SMBIOS
                     INFO_SYS.Add((int)_SystemInfo.WakeupType, aSMBIOSData[24].ToString());
                     INFO_SYS.Add((int)_SystemInfo.SKUnumber, aSMBIOSData[25].ToString());
                     INFO_SYS.Add((int)_SystemInfo.Family, aSMBIOSData[26].ToString());
-                    // The string set starts right after the 27-byte formatted part. start and end
-                    // are shared across calls so each GetString call returns the next string in
-                    // the set.
-                    int start = 27; int end = 27;
+                    // The string set starts right after the formatted part. start and end are
+                    // shared across calls so each GetString call returns the next string in the
+                    // set.
+                    int start = length; int end = length;
                     type1[0] = GetString(aSMBIOSData[16], aSMBIOSData, ref start, ref end);
                     type1[1] = GetString(aSMBIOSData[17], aSMBIOSData, ref start, ref end);
                     for (int i = 0; i < 4; i++)
@@ -277,8 +276,8 @@ namespace SMBIOS
                     INFO_MEMORY.Add((int)_MemeryDevice.SerialNumber, aSMBIOSData[24].ToString());
                     INFO_MEMORY.Add((int)_MemeryDevice.AssetTag, aSMBIOSData[25].ToString());
                     INFO_MEMORY.Add((int)_MemeryDevice.PartNumber, aSMBIOSData[26].ToString());
-                    // The string set of this structure is read from offset 34 onward.
-                    int start = 34; int end = 34;
+                    // The string set of this structure is read from its formatted length onward.
+                    int start = length; int end = length;
                     type17[0] = GetString(aSMBIOSData[16], aSMBIOSData, ref start, ref end);
                     type17[1] = GetString(aSMBIOSData[17], aSMBIOSData, ref start, ref end);
                     for (int i = 0; i < 4; i++)
@@ -294,6 +293,9 @@ namespace SMBIOS
                     Number_of_Device[(int)_SMBIOS.MemoryDevice]++;
                     Edata.Add(INFO_MEMORY);
                 }
+                // Shifts the table left by the size of the structure just read, so index 0 is
+                // the start of the following structure.
+                Array.Copy(aSMBIOSData, consumed, aSMBIOSData, 0, size - consumed);
             }
             // Both keys are always added, even when the list is empty. Because this Add runs only
             // once, Parsing can only be called once per instance.
