@@ -1,6 +1,4 @@
 using System;
-using CommTools.UpdateAlririoDriveToolCommToUpdateService;
-using CommTools.AlririoDriveToolCommToUpdateService;
 using LogDebug;
 
 namespace BellaTo
@@ -58,7 +56,7 @@ namespace BellaTo
                 }
                 catch (Exception ex)
                 {
-                    DebugLog.Log(LogLevel.LOG_ERROR, NAME + " Create AlririoDrivePlg() exception ---- " + ex.ToString());
+                    Log.e(NAME + " Create AlririoDrivePlg() exception ---- " + ex.ToString());
                 }
             }
 
@@ -85,7 +83,7 @@ namespace BellaTo
             }
             catch (Exception ex)
             {
-                DebugLog.Log(LogLevel.LOG_ERROR, NAME + " AlririoDrivePlg Release() exception ---- " + ex.ToString());
+                Log.e(NAME + " AlririoDrivePlg Release() exception ---- " + ex.ToString());
             }
         }
         #endregion IN COMMON

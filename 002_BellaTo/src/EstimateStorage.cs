@@ -128,7 +128,7 @@ namespace BellaTo
 
 			foreach (CommTools.DiskInfo tmpDiskInfo in diskInfoList)
 			{
-				if (tmpDiskInfo.Type.Equals(CommTools.DiskInfo.MediaType.FixedMedia))
+				if (tmpDiskInfo.Type.Equals(CommTools.DiskInfo.MediaType.FixedHardDiskMedia))
 				{
 					tmpPartitionInfoList = new CommTools.PartitionInfoList(tmpDiskInfo.Index);
 					for (int count = 0; count < tmpPartitionInfoList.Count(); count++)

@@ -41,4 +41,35 @@ namespace BellaTo
         [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 1024)]
         public string Data;
     };
+
+    /// <summary>
+    /// Names and numbers the portal shares with the Dorrilix service and tray: the application
+    /// and model names shown in the UI, the named pipes and the pipe command numbers. Commands
+    /// the portal receives lie in 1001 to 2999, the range MainWindow hands to Smart Control.
+    /// </summary>
+    public static class SettingCommon
+    {
+        public static string APPLICATIONNAME = "Alririo Dorrilix Suite";
+        public static string MODELNAME = "Dorrilix One";
+
+        public const string NAMEPIPE_KEY = "DorrilixSuitePortal";
+        public const string NAMEPIPE_ServiceKEY = "DorrilixSuiteService";
+        public const string NAMEPIPE_TrayIconKEY = "DorrilixSuiteTrayIcon";
+
+        // Sent to the service
+        public const int _iAllControlStatus = 3001;
+        public const int _iOpenBluetooth = 3002;
+        // Sent to the tray
+        public const int _TrayRemoteStatus = 3101;
+        public const int _iPairing_Cancel = 3102;
+
+        // Received from the service
+        public const int _iDeviceStatus = 1001;
+        public const int _iDeviceName = 1002;
+        public const int _iBluetoothStatus = 1003;
+        public const int _iBluetoothDiscoverableStatus = 1004;
+        public const int _iRemoteDeviceStatus = 1005;
+        public const int _iRemoteDeviceName = 1006;
+        public const int _iQRCodeInfo = 1007;
+    }
 }

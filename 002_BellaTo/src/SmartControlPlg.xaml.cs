@@ -13,8 +13,6 @@ using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
-using PortalCommonTypes;
-using NTCommon;
 using System.Windows.Threading;
 
 namespace BellaTo

@@ -62,7 +62,7 @@ namespace BellaTo
                 }
                 catch (Exception ex)
                 {
-                    DebugLog.Log(LogLevel.LOG_ERROR, NAME + " Create APPLanch() exception ---- " + ex.ToString());
+                    Log.e(NAME + " Create APPLanch() exception ---- " + ex.ToString());
                 }
             }
 
@@ -83,7 +83,7 @@ namespace BellaTo
             }
             catch (Exception ex)
             {
-                DebugLog.Log(LogLevel.LOG_ERROR, NAME + " Release() exception ---- " + ex.ToString());
+                Log.e(NAME + " Release() exception ---- " + ex.ToString());
             }
         }
         #endregion IN COMMON
