@@ -40,6 +40,8 @@ namespace Tests
             Assert.False(Disk(true, new Partition(PartitionType.MSR, 16, "E:")).Check());                 // MSR takes no letter
             Assert.False(Disk(true, Formatted(PartitionType.iRST, 16, "NTFS", DriveLetter.F)).Check());   // nor does iRST
             Assert.False(Disk(true, Formatted(PartitionType.Normal, 32 * 1024 + 1, "FAT32")).Check());    // FAT32 up to 32 GB
+            Assert.True(Disk(false, new Partition(PartitionType.Normal, 100000, "D"),
+                                    new Partition(PartitionType.Recovery, 40 * 1024, "")).Check());         // unformatted: no file system limit
             Assert.False(Disk(true, Formatted(PartitionType.Normal, 2 * 1024 * 1024 + 1, "NTFS")).Check()); // NTFS up to 2 TB
         }
 

@@ -19,13 +19,16 @@ namespace Tests
                 dir.File("data/a.txt", "a");
                 dir.File("data/sub/b.txt", "b");
                 DirectoryMD5.Create(root);
-                Assert.Contains("MD5=" + CommUtils.ComputeMD5Hash(Path.Combine(root, "a.txt")), File.ReadAllText(root + ".MD5"));
+                Assert.Contains("MD5=0CC175B9C0F1B6A831C399E269772661", File.ReadAllText(root + ".MD5"));
                 Assert.True(DirectoryMD5.Check(root));
                 Assert.False(File.Exists(root + ".MD5.log"));
 
                 File.WriteAllText(Path.Combine(root, "sub", "b.txt"), "changed");
                 Assert.False(DirectoryMD5.Check(root));
                 Assert.Contains("Filename=\"" + Path.Combine("sub", "b.txt") + "\"", File.ReadAllText(root + ".MD5.log"));
+                File.Delete(Path.Combine(root, "a.txt"));
+                Assert.False(DirectoryMD5.Check(root));
+                Assert.Contains("Filename=\"a.txt\"", File.ReadAllText(root + ".MD5.log"));
                 Assert.False(DirectoryMD5.Check(dir.File("none")));
             }
         }

@@ -20,6 +20,8 @@ namespace Tests
                 Assert.Equal(@"C:\x", table["Main", "Path"]);
                 Assert.Equal(new[] { "Main", "EmptySec", "Other" }, table.Sections);
                 Assert.True(table.ContainsKey("key"));
+                Assert.True(table.TryGetValue("other", out KeyValuePairs other) && other["Key"] == "1");
+                Assert.False(table.TryGetValue("Key", out _));   // a key is no section, and none is added
 
                 table["Other"]["New"] = "v";
                 string copy = dir.File("b.ini");

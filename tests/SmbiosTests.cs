@@ -41,8 +41,10 @@ namespace Tests
             "Acme", "Box 9", "v2", "SN123", "SKU-7", "Family X");
         static readonly byte[] Dimm1 = Structure(17, 0x22, 0x11, new byte[] { 0x10, 0, 0xFE, 0xFF, 72, 0, 64, 0, 0x00, 0x20, 0x09, 0, 1, 2, 0x1A, 0x80, 0,
             0x60, 0x09, 3, 4, 0, 5, 2, 0, 0, 0, 0, 0x60, 0x09 }, "DIMM A", "BANK 0", "Hynix", "S1", "PART-A");
-        static readonly byte[] Dimm2 = Structure(17, 0x28, 0x12, new byte[] { 0x10, 0, 0xFE, 0xFF, 64, 0, 64, 0, 0x00, 0x40, 0x0D, 0, 1, 0, 0x1A, 0x80, 0,
-            0x80, 0x0C, 2, 0, 0, 3, 2, 0, 0, 0, 0, 0x80, 0x0C, 0xB0, 0x04, 0xB0, 0x04, 0xB0, 0x04 }, "DIMM B", "Samsung", "PART-B");
+        static readonly byte[] Dimm2 = Structure(17, 0x28, 0x12, new byte[] { 0x10, 0, 0xFE, 0xFF, 64, 0, 64, 0, 0xFF, 0x7F, 0x0D, 0, 1, 0, 0x1A, 0x80, 0,
+            0x80, 0x0C, 2, 0, 0, 3, 2, 0, 0x80, 0, 0, 0x80, 0x0C, 0xB0, 0x04, 0xB0, 0x04, 0xB0, 0x04 }, "DIMM B", "Samsung", "PART-B");
+        static readonly byte[] Dimm3 = Structure(17, 0x1C, 0x13, new byte[] { 0x10, 0, 0xFE, 0xFF, 64, 0, 64, 0, 0x00, 0x10, 0x09, 0, 1, 0, 0x18, 0x80, 0,
+            0x40, 0x06, 0, 0, 0, 2, 1 }, "DIMM C", "PART-C");
         static readonly byte[] End = Structure(127, 4, 0xFFFF, new byte[0]);
 
         SM Read(params byte[][] structures)
@@ -63,7 +65,10 @@ namespace Tests
             Assert.Equal(new[] { "Acme", "Box 9", "v2", "SN123", "SKU-7", "Family X" },
                          new[] { SM._SystemInfo.Manufacturer, SM._SystemInfo.ProductName, SM._SystemInfo.Version, SM._SystemInfo.SerialNumber, SM._SystemInfo.SKUnumber, SM._SystemInfo.Family }
                              .Select(f => Field(sm, 1, (int)f)));
-            Assert.Equal(new[] { "8192", "16384" }, sm.GetSMInfo(17, (int)SM._MemeryDevice.Size));
+            Assert.Equal(new[] { "8192", "32767" }, sm.GetSMInfo(17, (int)SM._MemeryDevice.Size));
+            Assert.Equal(new[] { "0", "32768" }, sm.GetSMInfo(17, (int)SM._MemeryDevice.ExtendedSize));
+            Assert.Equal(new[] { "2400", "3200" }, sm.GetSMInfo(17, (int)SM._MemeryDevice.ClockSpeed));
+            Assert.Equal(new[] { "2", "2" }, sm.GetSMInfo(17, (int)SM._MemeryDevice.Attributes));
             Assert.Equal(new[] { "PART-A", "PART-B" }, sm.GetSMInfo(17, (int)SM._MemeryDevice.PartNumber));
         }
 
@@ -75,7 +80,7 @@ namespace Tests
             Assert.Equal(2, sm.GetSMInfo(17).Count);
             Assert.Equal("27", Field(sm, 1, (int)SM._SystemInfo.Length));
             Assert.Equal("1", Field(sm, 1, (int)SM._SystemInfo.Handle));
-            Assert.Equal("18 52 86 120-18 52-86 120-2 1-8 7 6 5 4 3", Field(sm, 1, (int)SM._SystemInfo.UUID));
+            Assert.Equal("18 52 86 120-18 52-86 120-1 2-3 4 5 6 7 8", Field(sm, 1, (int)SM._SystemInfo.UUID));
             Assert.Equal("6", Field(sm, 1, (int)SM._SystemInfo.WakeupType));
 
             var dimm1 = sm.GetSMInfo(17)[0];
@@ -105,10 +110,13 @@ namespace Tests
         }
 
         [Fact]
-        public void AStructureFirstInTheTableIsRead()
+        public void AFirstAndAShortStructureAreRead()
         {
-            SM sm = Read(Dimm1, End);
-            Assert.Equal(new[] { "PART-A" }, sm.GetSMInfo(17, (int)SM._MemeryDevice.PartNumber));
+            SM sm = Read(Dimm3, Dimm1, End);
+            Assert.Equal(new[] { "PART-C", "PART-A" }, sm.GetSMInfo(17, (int)SM._MemeryDevice.PartNumber));
+            var dimm3 = sm.GetSMInfo(17)[0];
+            Assert.Equal("1", dimm3[(int)SM._MemeryDevice.Attributes]);
+            Assert.False(dimm3.ContainsKey((int)SM._MemeryDevice.ExtendedSize) || dimm3.ContainsKey((int)SM._MemeryDevice.ClockSpeed));
         }
     }
 }

@@ -81,8 +81,8 @@ namespace CommTools
             foreach (var item in fileList)
             {
                 // Entries with an empty MD5 are skipped rather than counted as failures. A listed
-                // file that no longer exists throws from the hash call instead of being reported.
-                if (!string.IsNullOrEmpty(item.MD5) && CommUtils.ComputeMD5Hash(item.Filepath).ToUpper() != item.MD5.ToUpper())
+                // file that no longer exists has no hash and is reported like a changed one.
+                if (!string.IsNullOrEmpty(item.MD5) && CommUtils.ComputeMD5Hash(item.Filepath)?.ToUpper() != item.MD5.ToUpper())
                 {
                     fileErrList += "[" + (errFileIndex++) + "]\r\n";
                     fileErrList += "Filename=\"" + item.Filepath.Substring(directoryPath.Length + 1) + "\"\r\n";

@@ -22,6 +22,7 @@ namespace CommTools
             IsFormat = false;
             Type = type;
             Size = size;
+            FileSystemFormat = FileSystemType.Unknown;
 
             // Any other object type leaves Letter at the enum's default value.
             if (letter is DriveLetter)
@@ -114,7 +115,7 @@ namespace CommTools
 
         /// <summary>
         /// Size limits are checked before the type rules; a partition built without formatting
-        /// still carries FileSystemFormat's default value into these checks.
+        /// has FileSystemFormat Unknown, so no size limit applies to it.
         /// </summary>
         public bool Check()
         {

@@ -145,7 +145,7 @@ namespace CommTools
 
 			// A missing section returns false before the indexer runs, so it is not added on this
 			// path.
-			if (ContainsKey(sectionName))
+			if (_dic.ContainsKey(sectionName))
 			{
 				keyValuePairs = this[sectionName];
 

@@ -192,21 +192,21 @@ namespace SMBIOS
                     stemp += " ";
                     stemp += aSMBIOSData[14].ToString();
                     stemp += '-';
-                    stemp += aSMBIOSData[17].ToString();
-                    stemp += " ";
                     stemp += aSMBIOSData[16].ToString();
+                    stemp += " ";
+                    stemp += aSMBIOSData[17].ToString();
                     stemp += '-';
-                    stemp += aSMBIOSData[23].ToString();
-                    stemp += " ";
-                    stemp += aSMBIOSData[22].ToString();
-                    stemp += " ";
-                    stemp += aSMBIOSData[21].ToString();
-                    stemp += " ";
-                    stemp += aSMBIOSData[20].ToString();
+                    stemp += aSMBIOSData[18].ToString();
                     stemp += " ";
                     stemp += aSMBIOSData[19].ToString();
                     stemp += " ";
-                    stemp += aSMBIOSData[18].ToString();
+                    stemp += aSMBIOSData[20].ToString();
+                    stemp += " ";
+                    stemp += aSMBIOSData[21].ToString();
+                    stemp += " ";
+                    stemp += aSMBIOSData[22].ToString();
+                    stemp += " ";
+                    stemp += aSMBIOSData[23].ToString();
 
                     INFO_SYS.Add((int)_SystemInfo.UUID, stemp);
                     INFO_SYS.Add((int)_SystemInfo.WakeupType, aSMBIOSData[24].ToString());
@@ -276,6 +276,16 @@ namespace SMBIOS
                     INFO_MEMORY.Add((int)_MemeryDevice.SerialNumber, aSMBIOSData[24].ToString());
                     INFO_MEMORY.Add((int)_MemeryDevice.AssetTag, aSMBIOSData[25].ToString());
                     INFO_MEMORY.Add((int)_MemeryDevice.PartNumber, aSMBIOSData[26].ToString());
+                    // The later fields are there only when the formatted length holds them.
+                    if (length > 27)
+                        INFO_MEMORY.Add((int)_MemeryDevice.Attributes, aSMBIOSData[27].ToString());
+                    if (length > 31)
+                        INFO_MEMORY.Add((int)_MemeryDevice.ExtendedSize, BitConverter.ToUInt32(aSMBIOSData, 28).ToString());
+                    if (length > 33)
+                    {
+                        temp[0] = aSMBIOSData[32]; temp[1] = aSMBIOSData[33];
+                        INFO_MEMORY.Add((int)_MemeryDevice.ClockSpeed, BitConverter.ToInt32(temp, 0).ToString());
+                    }
                     // The string set of this structure is read from its formatted length onward.
                     int start = length; int end = length;
                     type17[0] = GetString(aSMBIOSData[16], aSMBIOSData, ref start, ref end);
