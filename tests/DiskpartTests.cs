@@ -149,6 +149,22 @@ namespace Tests
         }
 
         [Fact]
+        public void LogicalPartitionsAreMadeInTheExtendedOneAndRead()
+        {
+            var script = new DiskpartScript();
+            script.SelectDisk(1);
+            script.CreatePartition(true, false, 0);
+            script.CreatePartition(false, true, 500);
+            script.Format(FileSystemType.NTFS, "Logs", true);
+            script.CreatePartition(false, true, 0);
+            Assert.True(script.Run("pa" + Guid.NewGuid().ToString("N"), true));
+
+            var mbr = new DiskIni(1, 5, true);
+            Assert.Equal(new[] { "07", "07", "0F", "07", "07" }, mbr.PartitionList.Select(p => p.Guid));
+            Assert.Equal(new[] { 1, 2, 3, 4, 5 }, mbr.PartitionList.Select(p => p.PartitionIndex));
+        }
+
+        [Fact]
         public void DiskIniReadsGptAndMbrDisksAndSavedTables()
         {
             var gpt = new DiskIni(0);

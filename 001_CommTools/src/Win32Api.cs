@@ -44,7 +44,7 @@ namespace CommTools
             HRESULT GetAppVisibilityOnMonitor([In] IntPtr hMonitor, [Out] out MONITOR_APP_VISIBILITY pMode);
 
             [PreserveSig]
-            HRESULT IsLauncherVisible([Out] out bool pfVisible);
+            HRESULT IsLauncherVisible([Out, MarshalAs(UnmanagedType.Bool)] out bool pfVisible);
         }
 
         [DllImport("kernel32.dll", EntryPoint = "CreateFileW", CharSet = CharSet.Unicode, SetLastError = true)]

@@ -91,7 +91,8 @@ static void write_log(int bit, char tag, const char *message)
         struct timeval tv;
         gettimeofday(&tv, NULL);
         strftime(line, sizeof line, "%Y-%m-%d %H:%M:%S", localtime(&tv.tv_sec));
-        long length = (long)strlen(line) + 8 + (long)strlen(message) + 1;
+        /* date, ".mmm", " [X] ", message and newline */
+        long length = (long)strlen(line) + 4 + 5 + (long)strlen(message) + 1;
         if (!file || (file_size > 0 && file_size + length > max_file_size))
             open_new_file();
         if (file) {

@@ -31,7 +31,7 @@ int DeviceIoControl(intptr_t device, unsigned code, void *in, unsigned in_size, 
     (void)in, (void)in_size, (void)out, (void)out_size, (void)overlapped;
     if (returned)
         *returned = 0;
-    if (device <= DRIVE_HANDLE + 'A' || device > DRIVE_HANDLE + 'Z' || code != 2967560)
+    if (device < DRIVE_HANDLE + 'A' || device > DRIVE_HANDLE + 'Z' || code != 2967560)
         return 0;
     state_get("ejected", ejected, sizeof ejected);
     size_t n = strlen(ejected);

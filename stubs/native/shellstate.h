@@ -63,8 +63,10 @@ static inline void state_set(const char *key, const char *value)
     }
     if ((f = fopen(path, "w")) == NULL)
         return;
-    for (int i = 0; i < count; i++)
-        fputs(lines[i], f);
+    for (int i = 0; i < count; i++) {
+        lines[i][strcspn(lines[i], "\r\n")] = 0;
+        fprintf(f, "%s\n", lines[i]);
+    }
     fprintf(f, "%s=%s\n", key, value);
     fclose(f);
 }
