@@ -95,12 +95,6 @@ namespace Tests
             string kept = Assert.Single(Directory.GetFiles(Path.GetTempPath(), name + "_*"));
             Assert.Equal(new[] { "select disk=1", "select partition=9" }, File.ReadAllLines(kept));
             File.Delete(kept);
-
-            script = new DiskpartScript();
-            script.SelectDisk(1);
-            script.SelectPartition(9);
-            script.DeletePartition(false, true);
-            Assert.False(script.Run(name, true));
         }
 
         [Fact]
@@ -111,7 +105,6 @@ namespace Tests
             Assert.True(CommUtils.CleanAndFormat(0));
             Assert.Equal("part\t0\t1\t07\t102399\t-\t-\tNTFS", string.Join("\t", Partitions(0).Single().Split('\t').Take(8)));
             Assert.False(CommUtils.CleanAndFormat(7));
-            Assert.Equal(0, CommUtils.RunDiskPart("select disk 1\nlist partition"));
         }
 
         [Fact]

@@ -99,7 +99,10 @@ namespace Tests
                 string file = dir.File("f.txt", "f");
                 Directory.CreateDirectory(dir.File("folder"));
                 Assert.Throws<Exception>(() => CommUtils.CopyFiles(Pair(file, dir.File("folder"))));
-                CommUtils.CopyFiles(Pair(file, dir.File("folder")), false);
+                var list = Pair(file, dir.File("folder"));
+                list.Add(new KeyValuePair<string, string>(file, dir.File("next.txt")));
+                CommUtils.CopyFiles(list, false);                                  // goes on past the failure
+                Assert.Equal("f", File.ReadAllText(dir.File("next.txt")));
                 Assert.Throws<Exception>(() => CommUtils.CopyFolders(Pair(dir.File("folder"), file), true));
                 Assert.Throws<ArgumentNullException>(() => CommUtils.CopyFiles(null));
             }

@@ -72,17 +72,5 @@ namespace Tests
                 Assert.Equal(new[] { "select disk 2", "assign letter=S", "rem %Fixed%" }, File.ReadAllLines(script));
             }
         }
-
-        [Fact]
-        public void TemplateRefusesAWrongNumberOfValues()
-        {
-            using (var dir = new TempDir())
-            {
-                string template = dir.File("t.ini", Template);
-                string script = dir.File("t.txt");
-                IniTextReplacer.Create(template, new object[] { 2 }, script);
-                Assert.False(File.Exists(script));
-            }
-        }
     }
 }

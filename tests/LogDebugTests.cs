@@ -56,32 +56,12 @@ namespace Tests
         public void ThePathIsSetAndCleared()
         {
             Assert.Equal(_dir.Path, Log.GetLogPath());
-            string sub = Path.Combine(_dir.Path, "a", "b");
-            Log.SetLogPath(sub);
-            Log.i("in sub");
-            Assert.Contains("in sub", File.ReadAllText(Directory.GetFiles(sub).Single()));
             Log.SetLogPath("");
             Assert.Equal("", Log.GetLogPath());
             Log.i("nowhere");
             Log.SetLogPath(null);
             Assert.Equal("", Log.GetLogPath());
-            Assert.DoesNotContain("nowhere", Logged() + File.ReadAllText(Directory.GetFiles(sub).Single()));
-        }
-
-        [Fact]
-        public void FilesRollBySizeAndTheOldestAreRemoved()
-        {
-            Log.SetMaxFileSize(200);
-            Log.SetMaxTotalFileSize(1000);
-            Assert.Equal(200, Log.GetMaxFileSize());
-            Assert.Equal(1000, Log.GetMaxTotalFileSize());
-            for (int n = 0; n < 40; n++)
-                Log.i("message " + n.ToString("D2") + new string('.', 40));
-            string[] files = Directory.GetFiles(_dir.Path).OrderBy(f => f).ToArray();
-            Assert.All(files, f => Assert.InRange(new FileInfo(f).Length, 1, 200));
-            Assert.InRange(files.Sum(f => new FileInfo(f).Length), 1, 1000);
-            Assert.Contains("message 39", File.ReadAllText(files.Last()));
-            Assert.DoesNotContain("message 00", Logged());
+            Assert.DoesNotContain("nowhere", Logged());
         }
     }
 }

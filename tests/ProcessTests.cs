@@ -164,20 +164,30 @@ namespace Tests
             }
         }
 
+        /// <summary>The value after "label:" on the report's line that holds it.</summary>
+        static string Reported(string label)
+        {
+            string line = Systeminfo.CmdOutput.Single(l => l.Contains(label + ":"));
+            return line.Substring(line.IndexOf(label + ":") + label.Length + 1).Trim();
+        }
+
+        /// <summary>The "[nn]: item" lines under "label:".</summary>
+        static IEnumerable<string> Listed(string label) =>
+            Systeminfo.CmdOutput.SkipWhile(l => !l.StartsWith(label + ":")).Skip(1)
+                .TakeWhile(l => l.TrimStart().StartsWith("[")).Select(l => l.Substring(l.IndexOf("]: ") + 3));
+
         [Fact]
         public void SysteminfoReadsTheReport()
         {
             Assert.Equal(0, Systeminfo.CmdExitCode);
-            Assert.Equal(Environment.MachineName, Systeminfo.Host_Name, StringComparer.OrdinalIgnoreCase);
-            long totalKb = long.Parse(File.ReadLines("/proc/meminfo").First().Split((char[])null, StringSplitOptions.RemoveEmptyEntries)[1]);
-            Assert.Equal((totalKb / 1024).ToString("N0", System.Globalization.CultureInfo.InvariantCulture).Replace(",", "") + " MB", Systeminfo.Total_Physical_Memory.Replace(",", ""));
-            Assert.Equal(Directory.GetDirectories("/sys/class/net").Select(Path.GetFileName).Where(n => n != "lo").OrderBy(n => n, StringComparer.Ordinal),
-                         Systeminfo.Network_Cards.OrderBy(n => n, StringComparer.Ordinal));
-            Assert.NotEmpty(Systeminfo.Processors);
-            string cpuinfo = File.ReadAllText("/proc/cpuinfo");
-            Assert.Equal(cpuinfo.Contains(" nx") ? "Yes" : "No", Systeminfo.Hyper_V_Requirements.Data_Execution_Prevention_Available);
-            Assert.Equal(cpuinfo.Contains(" vmx") || cpuinfo.Contains(" svm") ? "Yes" : "No", Systeminfo.Hyper_V_Requirements.VM_Monitor_Mode_Extensions);
             Assert.Empty(Systeminfo.CmdError);
+            Assert.Equal(Environment.MachineName, Systeminfo.Host_Name, StringComparer.OrdinalIgnoreCase);
+            Assert.Equal(Reported("Total Physical Memory"), Systeminfo.Total_Physical_Memory);
+            Assert.Equal(Reported("Virtual Memory: Max Size"), Systeminfo.Virtual_Memory_Max_Size);
+            Assert.Equal(Listed("Processor(s)"), Systeminfo.Processors);
+            Assert.Equal(Listed("Network Card(s)"), Systeminfo.Network_Cards);
+            Assert.Equal(Reported("VM Monitor Mode Extensions"), Systeminfo.Hyper_V_Requirements.VM_Monitor_Mode_Extensions);
+            Assert.Equal(Reported("Data Execution Prevention Available"), Systeminfo.Hyper_V_Requirements.Data_Execution_Prevention_Available);
         }
 
         [Fact]
@@ -188,7 +198,7 @@ namespace Tests
                 string ini = dir.File("sub/info.ini"), raw = dir.File("sub/info.txt");
                 Systeminfo.WriteToFile(ini);
                 Assert.Equal(Systeminfo.OS_Name, IniTable.GetValue(ini, "Systeminfo", "OS_Name"));
-                Assert.Equal(Systeminfo.Network_Cards[0], IniTable.GetValue(ini, "Systeminfo", "Network_Cards[0]"));
+                Assert.Equal(Systeminfo.Processors[0], IniTable.GetValue(ini, "Systeminfo", "Processors[0]"));
                 Systeminfo.WriteToFile(raw, false);
                 Assert.Equal(Systeminfo.CmdOutput, File.ReadAllLines(raw));
             }

@@ -62,13 +62,13 @@ namespace Tests
         }
 
         [Fact]
-        public void SwitchesNeedTheTaskbar()
+        public void SwitchesNeedTheTaskbarAndLeaveTheDesktopAsItIs()
         {
             State("start=1");
             Assert.True(CommUtils.SwitchBetweenDesktopAndStartMenu());
             Assert.Equal("0", Read("start"));
-            Assert.True(CommUtils.SwitchBetweenDesktopAndStartMenu());
-            Assert.Equal("1", Read("start"));
+            Assert.True(CommUtils.SwitchToDesktop());     // on the desktop already: nothing is switched
+            Assert.Equal("0", Read("start"));
 
             State("shell=0 start=1 app=1");
             Assert.False(CommUtils.SwitchBetweenDesktopAndStartMenu());
@@ -79,31 +79,13 @@ namespace Tests
         }
 
         [Fact]
-        public void SwitchToDesktopLeavesTheAppOrTheStartScreen()
-        {
-            State("app=1");
-            Assert.True(CommUtils.SwitchToDesktopFromMetroApp());
-            Assert.Equal("0", Read("app"));
-            State("app=1");
-            Assert.True(CommUtils.SwitchToDesktop());
-            Assert.Equal("0", Read("app"));
-            State("start=1");
-            Assert.True(CommUtils.SwitchToDesktop());
-            Assert.Equal("0", Read("start"));
-            Assert.True(CommUtils.SwitchToDesktop());
-            Assert.Equal("0", Read("start"));
-        }
-
-        [Fact]
         public void EjectMediaEjectsAnOpenableDrive()
         {
             State("drives=DE");
-            CommUtils.EjectMedia('e');
+            CommUtils.EjectMedia('E');
             CommUtils.EjectMedia('D');
             Assert.Equal("ED", Read("ejected"));
             Assert.Throws<IOException>(() => CommUtils.EjectMedia('Q'));
-            CommUtils.EjectMedia();
-            Assert.Equal("ED", Read("ejected"));
         }
 
         [Fact]

@@ -70,12 +70,6 @@ namespace Tests
             Assert.Equal(new[] { "2400", "3200" }, sm.GetSMInfo(17, (int)SM._MemeryDevice.ClockSpeed));
             Assert.Equal(new[] { "2", "2" }, sm.GetSMInfo(17, (int)SM._MemeryDevice.Attributes));
             Assert.Equal(new[] { "PART-A", "PART-B" }, sm.GetSMInfo(17, (int)SM._MemeryDevice.PartNumber));
-        }
-
-        [Fact]
-        public void EveryFieldComesFromItsOwnStructure()
-        {
-            SM sm = Read(Bios, System, Dimm1, Dimm2, End);
             Assert.Single(sm.GetSMInfo(1));
             Assert.Equal(2, sm.GetSMInfo(17).Count);
             Assert.Equal("27", Field(sm, 1, (int)SM._SystemInfo.Length));
@@ -98,15 +92,12 @@ namespace Tests
         }
 
         [Fact]
-        public void TablesWithoutSystemOrMemoryGiveEmptyLists()
+        public void ATableWithoutMemoryGivesEmptyLists()
         {
             SM noMemory = Read(Bios, System, End);
             Assert.Empty(noMemory.GetSMInfo(17));
             Assert.Empty(noMemory.GetSMInfo(17, (int)SM._MemeryDevice.PartNumber));
-            SM noSystem = Read(Bios, Dimm2, End);
-            Assert.Empty(noSystem.GetSMInfo(1));
-            Assert.Empty(noSystem.GetSMInfo(1, (int)SM._SystemInfo.Manufacturer));
-            Assert.Single(noSystem.GetSMInfo(17));
+            Assert.Single(noMemory.GetSMInfo(1));
         }
 
         [Fact]

@@ -40,11 +40,10 @@ namespace Tests
         }
 
         [Fact]
-        public void UnusedLettersLeaveOutTheDrivesInUse()
+        public void UnusedLettersAreAllLettersWhenNoDriveHasOne()
         {
-            var used = DriveInfo.GetDrives().Select(d => d.Name.Substring(0, 1).ToUpperInvariant() + ":");
-            string[] unused = CommUtils.GetUnusedDriverLetters();
-            Assert.Equal(Enumerable.Range('A', 26).Select(c => (char)c + ":").Except(used), unused);
+            // Mono names this machine's drives by their mount points ("/", "/proc"...): no letter is in use.
+            Assert.Equal(Enumerable.Range('A', 26).Select(c => (char)c + ":"), CommUtils.GetUnusedDriverLetters());
         }
     }
 }

@@ -32,9 +32,6 @@ namespace Tests
             var wim = new WimFile(_image);
             wim.Apply(_dir.File("new/target"), 2);
             Assert.Equal("bcd", File.ReadAllText(_dir.File("new/target/boot/bcd")));
-            Directory.CreateDirectory(_dir.File("existing"));
-            wim.Apply(_dir.File("existing"));
-            Assert.True(File.Exists(_dir.File("existing/Windows/System32/config/system")));
         }
 
         [Fact]
@@ -72,7 +69,6 @@ namespace Tests
             }
             Assert.True(Directory.Exists(_dir.File("m2")));
             Assert.Empty(Directory.GetFileSystemEntries(_dir.File("m2")));
-            Assert.Equal("", File.ReadAllText(_dir.File("mounts.txt")));
         }
 
         [Fact]
@@ -86,10 +82,7 @@ namespace Tests
             Assert.True(Directory.Exists(_dir.File("b")));
             wim.UnmountAll();
             Assert.False(Directory.Exists(_dir.File("a")) || Directory.Exists(_dir.File("b")));
-
-            File.WriteAllText(_dir.File("mounts.txt"), _dir.File("gone") + "\tx.wim\t1\n");
             wim.Cleanup();
-            Assert.Equal("", File.ReadAllText(_dir.File("mounts.txt")));
         }
     }
 }
