@@ -137,7 +137,9 @@ namespace Tests
         {
             string template = _dir.File("new.ini", Template);
             string before = File.ReadAllText(_layout);
-            Assert.Throws<FileNotFoundException>(() => IniTextReplacer.RunDiskpart(template, new object[] { 1 }));
+            Assert.Equal(-1, IniTextReplacer.RunDiskpart(template, new object[] { 1 }));
+            File.WriteAllText(template + ".txt", "select disk 1\nclean\n");   // an earlier run's script
+            Assert.Equal(-1, IniTextReplacer.RunDiskpart(template, new object[] { 1 }));
             Assert.Equal(before, File.ReadAllText(_layout));
         }
 
@@ -180,6 +182,9 @@ namespace Tests
             Assert.False(read.Equals(gpt));
             Assert.False(gpt.Equals(mbr));
             Assert.False(gpt.Equals(null));
+
+            File.AppendAllText(_layout, "disk\t2\tgpt\t102400\n" + string.Concat(Enumerable.Range(1, 10).Select(n => $"part\t2\t{n}\t{Basic}\t100\t-\t-\t-\n")));
+            Assert.Equal(Enumerable.Range(1, 10), new DiskIni(2).PartitionList.Select(p => p.PartitionIndex));
         }
     }
 }

@@ -26,6 +26,8 @@ namespace Tests
                 File.WriteAllText(Path.Combine(root, "sub", "b.txt"), "changed");
                 Assert.False(DirectoryMD5.Check(root));
                 Assert.Contains("Filename=\"" + Path.Combine("sub", "b.txt") + "\"", File.ReadAllText(root + ".MD5.log"));
+                DirectoryMD5.Create(root);   // the list that Check read can be written again
+                Assert.True(DirectoryMD5.Check(root));
                 File.Delete(Path.Combine(root, "a.txt"));
                 Assert.False(DirectoryMD5.Check(root));
                 Assert.Contains("Filename=\"a.txt\"", File.ReadAllText(root + ".MD5.log"));

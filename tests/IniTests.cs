@@ -6,7 +6,7 @@ namespace Tests
 {
     public class IniTests
     {
-        const string Sample = "; comment\n[Main]\nName = \"  spaced  \"\nPath='C:\\x'\nEmpty=\n[EmptySec]\nstray line\n[Other]\nKey=1\n";
+        const string Sample = "; comment\n[Main]\nName = \"  spaced  \"\nPath='C:\\x'\nEmpty=\n[EmptySec]\nstray line\n[Other] \nKey=1\n";
 
         [Fact]
         public void ReadModifyWriteRoundTrip()
@@ -30,6 +30,9 @@ namespace Tests
                 Assert.Equal(new[] { "; comment", "[Main]", "Name=\"  spaced  \"", @"Path=C:\x", "Empty=", "[EmptySec]", "stray line", "[Other]", "Key=1", "New=v" },
                              File.ReadAllLines(copy));
                 Assert.Equal("v", IniTable.GetValue(copy, "other", "NEW"));
+
+                table[" "]["k"] = "v";   // a section with an empty name keeps its keys too
+                Assert.Equal("v", table[""]["k"]);
             }
         }
 

@@ -1,8 +1,10 @@
 using CommTools;
 using System;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Threading;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace Tests
@@ -55,6 +57,24 @@ namespace Tests
                 Thread.Sleep(5);
             }
             Assert.Equal(3, LogFiles().Length);
+        }
+
+        [Fact]
+        public void ThreadsRollingTogetherLoseNoLineAndAnUnlimitedCountKeepsEveryFile()
+        {
+            LanrizoLogger.SetParameter(ulong.MaxValue, 1);
+            LanrizoLogger.Initialize(_dir.File("app.log"), LogLevel.Trace, LogType.LogFileSizeRolling, true, false);
+            var go = new ManualResetEventSlim();
+            var writers = Enumerable.Range(0, 8).Select(t => Task.Factory.StartNew(() =>
+            {
+                go.Wait();
+                for (int i = 0; i < 250; i++)
+                    Assert.Equal(LogReturnCode.Success, LanrizoLogger.LogInfo("line"));
+            }, TaskCreationOptions.LongRunning)).ToArray();
+            go.Set();
+            Task.WaitAll(writers);
+            LanrizoLogger.UnInitialize();
+            Assert.Equal(2000, LogFiles().Sum(f => File.ReadAllLines(f).Length));
         }
 
         [Fact]

@@ -171,10 +171,10 @@ namespace Tests
             return line.Substring(line.IndexOf(label + ":") + label.Length + 1).Trim();
         }
 
-        /// <summary>The "[nn]: item" lines under "label:".</summary>
+        /// <summary>The "[nn]: item" entries under "label:", in the value column; detail lines further in are not entries.</summary>
         static IEnumerable<string> Listed(string label) =>
-            Systeminfo.CmdOutput.SkipWhile(l => !l.StartsWith(label + ":")).Skip(1)
-                .TakeWhile(l => l.TrimStart().StartsWith("[")).Select(l => l.Substring(l.IndexOf("]: ") + 3));
+            Systeminfo.CmdOutput.SkipWhile(l => !l.StartsWith(label + ":")).Skip(1).TakeWhile(l => l.StartsWith(" "))
+                .Where(l => l.StartsWith(new string(' ', 27) + "[")).Select(l => l.Substring(l.IndexOf("]: ") + 3));
 
         [Fact]
         public void SysteminfoReadsTheReport()

@@ -146,6 +146,8 @@ namespace Tests
                 arrived = removed = null;
                 notification.HwndHandler(IntPtr.Zero, 0x0219, (IntPtr)0x0007, one, ref handled);
                 notification.HwndHandler(IntPtr.Zero, 0x0200, (IntPtr)0x8000, one, ref handled);
+                Marshal.WriteInt32(one, 4, 2);   // a volume's broadcast carries no device interface
+                notification.HwndHandler(IntPtr.Zero, 0x0219, (IntPtr)0x8000, one, ref handled);
                 Assert.Null(arrived);
                 Assert.Null(removed);
 

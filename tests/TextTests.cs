@@ -32,7 +32,7 @@ namespace Tests
         {
             Environment.SetEnvironmentVariable("PA_TEST_VAR", "value");
             Assert.Equal("[value]", CommUtils.ConvertEnvironmentVariable("[%PA_TEST_VAR%]", EnvironmentVariableTarget.Process));
-            Assert.Equal("[]", CommUtils.ConvertEnvironmentVariable("[%PA_NOT_SET_VAR%]", EnvironmentVariableTarget.Process));
+            Assert.Equal("[%PA_NOT_SET_VAR%]", CommUtils.ConvertEnvironmentVariable("[%PA_NOT_SET_VAR%]", EnvironmentVariableTarget.Process));
         }
 
         [Fact]

@@ -62,6 +62,8 @@ namespace Tests
                 Assert.Throws<ArgumentException>(() => wim.GetFile("boot/bcd", 3));
                 Assert.Throws<ArgumentException>(() => wim.GetDirectory(".", 3));
 
+                File.WriteAllText(_dir.File("m1/Windows/new.txt"), "kept");
+                File.WriteAllText(_dir.File("m2/boot/new.txt"), "dropped");
                 wim.Unmount(1);
                 Assert.False(Directory.Exists(_dir.File("m1")));
                 Assert.Throws<ArgumentException>(() => wim.Unmount(1));
@@ -69,6 +71,12 @@ namespace Tests
             }
             Assert.True(Directory.Exists(_dir.File("m2")));
             Assert.Empty(Directory.GetFileSystemEntries(_dir.File("m2")));
+
+            // The writable mount's change went into the image, the read-only one's did not.
+            new WimFile(_image).Apply(_dir.File("check"), 1);
+            Assert.Equal("kept", File.ReadAllText(_dir.File("check/Windows/new.txt")));
+            new WimFile(_image).Apply(_dir.File("check"), 2);
+            Assert.False(File.Exists(_dir.File("check/boot/new.txt")));
         }
 
         [Fact]

@@ -62,7 +62,7 @@ namespace Tests
             Assert.Equal(DiskInfo.MediaType.FixedHardDiskMedia, disk.Type);
             Assert.Equal("0: Fast SSD (465GB)", disk.ToString());
             Assert.Equal("3", disk.GetProperty(DiskInfo.WmiDiskDrive.Partitions));
-            Assert.Contains("NullReferenceException", disk.GetProperty(DiskInfo.WmiDiskDrive.SerialNumber));
+            Assert.Null(disk.GetProperty(DiskInfo.WmiDiskDrive.SerialNumber));
         }
 
         [Fact]
@@ -114,7 +114,7 @@ namespace Tests
             Assert.True(esp.BootPartition);
             Assert.Equal("GPT: System", esp.GetProperty(PartitionInfo.WmiDiskPartition.Type));
             Assert.Null(esp.PartitionLetter);
-            Assert.Contains("ManagementException", esp.GetProperty(PartitionInfo.WmiLogicalDisk.FileSystem));
+            Assert.Null(esp.GetProperty(PartitionInfo.WmiLogicalDisk.FileSystem));
             Assert.Equal("FAT32", new PartitionInfo(1, 0, "E").GetProperty(PartitionInfo.WmiLogicalDisk.FileSystem));
         }
     }

@@ -76,7 +76,7 @@ namespace CommTools
             return Regex.Replace(text, "%([^%\\t\\r\\n]+)%",
                 m => {
                     try {
-                        return Environment.GetEnvironmentVariable(m.Groups[1].ToString(), target);}
+                        return Environment.GetEnvironmentVariable(m.Groups[1].ToString(), target) ?? m.ToString();}
                     catch { return m.ToString(); }}, RegexOptions.Singleline);
         }
 
@@ -344,7 +344,7 @@ namespace CommTools
         public static string GetFileVersion(string fullPath, bool formatted = true)
         {
             string version = FileVersionInfo.GetVersionInfo(fullPath).ProductVersion;
-            if (!formatted)
+            if (!formatted || version == null)
             {
                 return version;
             }
@@ -638,6 +638,8 @@ namespace CommTools
                     proc.EnableRaisingEvents = true;
                     callback(proc);
                 }
+                // Nothing more is written, so a child that reads its input sees its end.
+                proc.StandardInput.Close();
 
                 // Read both streams while the process runs so a full pipe cannot block it.
                 Task<string> stdErrorTask = proc.StandardError.ReadToEndAsync();
@@ -828,6 +830,7 @@ namespace CommTools
             if (RunProcess("DISKPART", "/s " + tempFilePath) != 0)
             {
                 // Execute failed
+                try { File.Delete(tempFilePath); } catch { }
                 throw new Exception("Failed setting disk=" + disk + " partition=" + partition + " active.");
             }
             // Delete temporary script file

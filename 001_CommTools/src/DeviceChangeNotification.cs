@@ -215,6 +215,12 @@ namespace CommTools
 				throw new InvalidOperationException("Window handle not specified.");
 			}
 
+			// A GUID registered already is refused before a second native registration is made.
+			if (_notificationHandle.ContainsKey(deviceGuid))
+			{
+				throw new ArgumentException("The device GUID is registered already.", "deviceGuid");
+			}
+
 			// specify the size and buffer needed for the native DEV_BROADCAST_DEVICEINTERFACE data structure
 			DevBroadcastDeviceInterface dbi = new DevBroadcastDeviceInterface
 			{
@@ -228,12 +234,14 @@ namespace CommTools
 			dbi.Size = Marshal.SizeOf(dbi);
 			IntPtr buffer = Marshal.AllocHGlobal(dbi.Size);
 			// Flags 0 names the recipient as a window handle, so notifications arrive as
-			// WM_DEVICECHANGE at that window. Registering the same GUID twice makes the dictionary
-			// Add below throw ArgumentException.
+			// WM_DEVICECHANGE at that window.
 			Marshal.StructureToPtr(dbi, buffer, true);
 
 			// Register for the device notification with the windowHandle provided
 			IntPtr notificationHandle = Win32Api.RegisterDeviceNotification(_windowHandle, buffer, 0);
+			int lastError = Marshal.GetLastWin32Error();
+			// The filter is copied by the call, so its buffer is freed at once.
+			Marshal.FreeHGlobal(buffer);
 
 			// we should have a good notificationHandle value if not then its a fail.
 			if (notificationHandle != IntPtr.Zero)
@@ -244,7 +252,7 @@ namespace CommTools
 			else
 			{
 				// failure registering let them know
-				throw new InvalidOperationException("Failed registering notification: 0x" + Marshal.GetLastWin32Error().ToString("X8"));
+				throw new InvalidOperationException("Failed registering notification: 0x" + lastError.ToString("X8"));
 			}
 		}
 
@@ -331,8 +339,16 @@ namespace CommTools
 			if (!_isDisposed)
 			{
 				//unregister the device notification and do not throw exception
-				if (_windowHandle != IntPtr.Zero)
-					UnregisterDeviceNotification();
+				try
+				{
+					if (_windowHandle != IntPtr.Zero)
+						UnregisterDeviceNotification();
+				}
+				catch (InvalidOperationException)
+				{
+					// A failed unregistration, e.g. of a window that is gone, is not thrown from
+					// Dispose, which the finalizer also calls.
+				}
 
 				//set flag so we wont try to dispose more than once.
 				_isDisposed = true;
@@ -354,7 +370,9 @@ namespace CommTools
 		public IntPtr HwndHandler(IntPtr hwnd, int msg, IntPtr wparam, IntPtr lparam, ref bool handled)
 		{
 			// If the windows messages tells us its a device change and the lParam contains some information
-			if (msg == _wmDeviceChange && lparam != IntPtr.Zero)
+			// Only a device interface broadcast carries a DEV_BROADCAST_DEVICEINTERFACE; the
+			// header's device type, after its size, tells it from a volume or port broadcast.
+			if (msg == _wmDeviceChange && lparam != IntPtr.Zero && Marshal.ReadInt32(lparam, 4) == _dbtDevtypDeviceInterface)
 			{
 				// specify the structure that we want to cast the windows message as
 				DevBroadcastDeviceInterface dbi = (DevBroadcastDeviceInterface)Marshal.PtrToStructure(lparam, typeof(DevBroadcastDeviceInterface));

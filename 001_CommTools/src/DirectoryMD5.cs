@@ -54,25 +54,27 @@ namespace CommTools
             }
 
             List<FilepathAndMd5> fileList = new List<FilepathAndMd5>();
-            StreamReader r = new StreamReader(md5Path);
-            string buf = string.Empty;
-            while ((buf = r.ReadLine()) != null)
+            using (StreamReader r = new StreamReader(md5Path))
             {
-                // A line such as "[3]" starts an entry; the next two lines are read as Filename
-                // and MD5 without checking them, so a truncated file throws (null.Substring).
-                if (buf.IndexOf('[') == 0 && buf.IndexOf(']') == buf.Length - 1)
+                string buf = string.Empty;
+                while ((buf = r.ReadLine()) != null)
                 {
-                    FilepathAndMd5 item = new FilepathAndMd5();
+                    // A line such as "[3]" starts an entry; the next two lines are read as Filename
+                    // and MD5 without checking them, so a truncated file throws (null.Substring).
+                    if (buf.IndexOf('[') == 0 && buf.IndexOf(']') == buf.Length - 1)
+                    {
+                        FilepathAndMd5 item = new FilepathAndMd5();
 
-                    buf = r.ReadLine();
-                    buf = buf.Substring(buf.IndexOf('=') + 1);
-                    // Strips the surrounding quotes: "\"a\\b.txt\"" becomes a\b.txt.
-                    item.Filepath = Path.Combine(directoryPath, buf.Substring(1, buf.Length - 2));
+                        buf = r.ReadLine();
+                        buf = buf.Substring(buf.IndexOf('=') + 1);
+                        // Strips the surrounding quotes: "\"a\\b.txt\"" becomes a\b.txt.
+                        item.Filepath = Path.Combine(directoryPath, buf.Substring(1, buf.Length - 2));
 
-                    buf = r.ReadLine();
-                    item.MD5 = buf.Substring(buf.IndexOf('=') + 1);
+                        buf = r.ReadLine();
+                        item.MD5 = buf.Substring(buf.IndexOf('=') + 1);
 
-                    fileList.Add(item);
+                        fileList.Add(item);
+                    }
                 }
             }
 

@@ -206,14 +206,13 @@ namespace CommTools
 		{
 			try
 			{
-				// Any failure, including a null property value, returns the exception text in
-				// place of the value.
+				// Any failure, including a null property value, is logged and returns null.
 				return Disk[property.ToString()].ToString();
 			}
 			catch (Exception e)
 			{
 				LanrizoLogger.Log(LogLevel.Warn, $"{this} : Can't get the property\"{property.ToString()}\" of disk.");
-				return e.ToString();
+				return null;
 			}
 		}
 

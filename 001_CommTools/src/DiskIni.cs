@@ -119,14 +119,14 @@ namespace CommTools
                 if (splits[1].Length == 8 && splits[2].Length == 4 && splits[3].Length == 4 && splits[4].Length == 4 && splits[5].Length == 12)
                 {
                     guid = splits[1] + "-" + splits[2] + "-" + splits[3] + "-" + splits[4] + "-" + splits[5];
-                    // The partition number is taken as the last character of the line before the
-                    // GUID, so only single digits fit.
-                    partition = res[i - 1].Substring(res[i - 1].Length - 1);
+                    // The partition number is the last word of the line before the GUID, e.g. 10
+                    // from "Partition 10".
+                    partition = res[i - 1].Substring(res[i - 1].LastIndexOf(' ') + 1);
 
                     // The volume row is expected 8 lines after the GUID, starting with '*' and
                     // exactly 79 characters wide; label and file system are read from fixed
                     // columns within it.
-                    if (i + 8 < res.Count && res[i + 8][0] == '*' && res[i + 8].Length == 79)
+                    if (i + 8 < res.Count && res[i + 8].Length == 79 && res[i + 8][0] == '*')
                     {
                         label = res[i + 8].Substring(19, 12).Trim();
                         fileSystem = res[i + 8].Substring(32, 5).Trim();
@@ -250,8 +250,8 @@ namespace CommTools
 
         /// <summary>
         /// Writes the commands to a temp script, runs the utility on it and returns its standard
-        /// output lines; a start failure returns just the exception message. The temp file is not
-        /// deleted here.
+        /// output lines; a start failure returns just the exception message. The temp file is
+        /// deleted afterwards.
         /// </summary>
         public static List<string> GetDiskpartOutput(List<string> script)
         {
@@ -288,10 +288,16 @@ namespace CommTools
                 {
                     output.Add(outputLine);
                 }
+                p.WaitForExit();
             }
             catch (Exception ex)
             {
                 output.Add(ex.Message);
+            }
+            finally
+            {
+                p.Dispose();
+                System.IO.File.Delete(scriptPath);
             }
             return output;
         }

@@ -119,6 +119,7 @@ namespace CommTools
 						if(currentLine.StartsWith("[") && currentLine.TrimEnd().EndsWith("]"))
 						{
 							// save current section
+							currentLine = currentLine.TrimEnd();
 							currentLine = currentLine.Substring(1, currentLine.Length - 2).Trim();
 							// An empty header "[]" ends the current section, so the keys that
 							// follow are kept as stray lines until the next header.
@@ -153,7 +154,7 @@ namespace CommTools
 							}
 
 							// remove quotes
-							if((value.StartsWith("\"") && value.EndsWith("\"")) || (value.StartsWith("'") && value.EndsWith("'")))
+							if(value.Length > 1 && ((value.StartsWith("\"") && value.EndsWith("\"")) || (value.StartsWith("'") && value.EndsWith("'"))))
 							{
 								value = value.Substring(1, value.Length - 2);
 							}

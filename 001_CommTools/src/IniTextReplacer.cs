@@ -56,9 +56,9 @@ namespace CommTools
 
             var variableNames = GetVariableNames(refIniPath);
 
-            // GetVariableNames returns null when it fails, for example when there is no [Variable]
-            // section.
-            if(variableNames.Count != variableValues.Length)
+            // GetVariableNames returns null when it fails; a template without a [Variable]
+            // section gives no names.
+            if(variableNames == null || variableNames.Count != variableValues.Length)
             {
                 LanrizoLogger.Log(LogLevel.Error, "variableValues.Length is incorrect.");
                 return;
@@ -97,8 +97,9 @@ namespace CommTools
         }
 
         /// <summary>
-        /// Returns the utility's exit code, or -1 if it could not be started. The script file is
-        /// only removed on success and only when its path was the default one.
+        /// Returns the utility's exit code, or -1 if it could not be started or no script was
+        /// made. The script file is only removed on success and only when its path was the
+        /// default one.
         /// </summary>
         public static int RunDiskpart(string refIniPath, object[] variableValues, string saveScriptPath = "", bool createNoWindow = false)
         {
@@ -116,7 +117,12 @@ namespace CommTools
                 saveScriptPath = refIniPath + ".txt";
             }
 
+            // A script left by an earlier run goes first, so a template that makes none runs
+            // nothing.
+            File.Delete(saveScriptPath);
             Create(refIniPath, variableValues, saveScriptPath);
+            if (!File.Exists(saveScriptPath))
+                return -1;
             LanrizoLogger.Log(LogLevel.Info, "WriteFileToLog(filePath=" + saveScriptPath + ")" + Environment.NewLine + File.ReadAllText(saveScriptPath));
 
             // start diskpart
@@ -167,10 +173,11 @@ namespace CommTools
                 try
                 {
                     process.Start();
-                    // Standard output is read to the end before standard error, so a child writing
-                    // a lot to standard error can stall both processes.
+                    // Standard error is read while standard output is, so a child writing a lot
+                    // to either cannot stall both processes.
+                    var errTask = process.StandardError.ReadToEndAsync();
                     stdOut = process.StandardOutput.ReadToEnd();
-                    errOut = process.StandardError.ReadToEnd();
+                    errOut = errTask.Result;
                     process.WaitForExit();
                     exitCode = process.ExitCode;
                 }
@@ -196,6 +203,7 @@ namespace CommTools
                 }
             }
 
+            process.Dispose();
             LanrizoLogger.Log(LogLevel.Info, "RunSync_ExitCode=" + exitCode);
             LanrizoLogger.Log(LogLevel.Info, "RunSync_Output=" + stdOut);
             LanrizoLogger.Log(LogLevel.Info, "RunSync_Error=" + errOut);

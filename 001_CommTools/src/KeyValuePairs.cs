@@ -73,7 +73,7 @@ namespace CommTools
 		{
 			foreach(var item in this)
 			{
-				if(item.Key == pair.Key && item.Value == pair.Value)
+				if(string.Equals(item.Key, pair.Key, StringComparison.OrdinalIgnoreCase) && item.Value == pair.Value)
 				{
 					return true;
 				}
@@ -148,7 +148,7 @@ namespace CommTools
 			value = null;
 			if(this.ContainsKey(keyName))
 			{
-				value = this[keyName];
+				value = this._dic[keyName];
 				return true;
 			}
 

@@ -8,8 +8,8 @@ namespace CommTools
 {
     /// <summary>
     /// Static logger: one active file per process, selected by Initialize and swapped by
-    /// RollingFile according to LogType. Only the WriteLine in Log is done under _locker;
-    /// initialising and rolling are not.
+    /// RollingFile according to LogType. Rolling and the WriteLine in Log are done under _locker;
+    /// initialising is not.
     /// </summary>
     public static class LanrizoLogger
     {
@@ -219,19 +219,18 @@ namespace CommTools
             if (str.Length > (int)_maxLogLength)
                 str = str.Substring(0, (int)_maxLogLength);
 
-            // Rolling the log file.
-            LogReturnCode ret;
-            // Rolling runs outside the lock, so two threads can both decide to roll and replace
-            // _fileWriterObject at the same time.
-            ret = RollingFile();
-            if (ret != LogReturnCode.Success)
-                return ret;
-
             // 寫入檔案
             var lockTaken = false;
             try
             {
                 Monitor.Enter(_locker, ref lockTaken);
+                // Rolling the log file. It runs under the lock, so only one thread replaces
+                // _fileWriterObject and no other thread writes to the one it closes.
+                LogReturnCode ret;
+                ret = RollingFile();
+                if (ret != LogReturnCode.Success)
+                    return ret;
+
                 _fileWriterObject.WriteLine(str);
             }
             finally
@@ -319,7 +318,7 @@ namespace CommTools
                 return LogReturnCode.NotInitialized;
             // A file that vanished gives a creation time of 1601 rather than an error, so it is
             // chosen first; deleting a missing file does not throw, so the loop still ends.
-            for (; _logFileList.Count > (int)_fileCount; )
+            for (; (UInt64)_logFileList.Count > _fileCount; )
             {
                 // 檔案超過則刪除list中最舊的檔案
                 string deleteFileName = null;

@@ -291,13 +291,13 @@ namespace CommTools
 			try
 			{
 				// Any failure, including a null value or a DiskPartition left null by a failed
-				// constructor, returns the exception text instead of the value.
+				// constructor, is logged and returns null.
 				return DiskPartition[property.ToString()].ToString();
 			}
 			catch (Exception e)
 			{
 				LanrizoLogger.Log(LogLevel.Warn, $"{this} : Can't get the property\"{property.ToString()}\" of partition.");
-				return e.ToString();
+				return null;
 			}
 		}
 
@@ -309,13 +309,13 @@ namespace CommTools
 			try
 			{
 				// Any failure, including a null value or a LogicalDisk left null by a failed
-				// constructor, returns the exception text instead of the value.
+				// constructor, is logged and returns null.
 				return LogicalDisk[property.ToString()].ToString();
 			}
 			catch (Exception e)
 			{
 				LanrizoLogger.Log(LogLevel.Warn, $"{this} : Can't get the property\"{property.ToString()}\" of partition.");
-				return e.ToString();
+				return null;
 			}
 		}
 

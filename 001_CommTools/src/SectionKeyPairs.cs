@@ -37,7 +37,7 @@ namespace CommTools
 				// Reading a missing section creates and stores an empty one, so reads never return
 				// null but do add entries. A null name throws ArgumentNullException from the
 				// dictionary.
-				if (string.IsNullOrWhiteSpace(sectionName) || !_dic.ContainsKey(sectionName))
+				if (!_dic.ContainsKey(sectionName))
 					return _dic[sectionName] = new KeyValuePairs();
 				return _dic[sectionName];
 			}

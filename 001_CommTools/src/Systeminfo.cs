@@ -223,30 +223,30 @@ namespace CommTools
                     UseShellExecute = false,
                     CreateNoWindow = true
                 };
-                Process Pro = new Process() { StartInfo = ProStartInfo };
+                using (Process Pro = new Process() { StartInfo = ProStartInfo })
+                {
+                    Pro.Start();
+                    // Code page 437 keeps the output in the single-byte encoding the English key
+                    // strings are compared against.
+                    Pro.StandardInput.WriteLine("chcp 437");
+                    Pro.StandardInput.WriteLine("systeminfo.exe");
+                    // Without "exit" the shell would keep waiting for input and WaitForExit would
+                    // never return.
+                    Pro.StandardInput.WriteLine("exit");
 
-                Pro.Start();
-                // Code page 437 keeps the output in the single-byte encoding the English key
-                // strings are compared against.
-                Pro.StandardInput.WriteLine("chcp 437");
-                Pro.StandardInput.WriteLine("systeminfo.exe");
-                // Without "exit" the shell would keep waiting for input and WaitForExit would
-                // never return.
-                Pro.StandardInput.WriteLine("exit");
+                    Pro.OutputDataReceived += new DataReceivedEventHandler(OutputDataHandler);
+                    Pro.ErrorDataReceived += new DataReceivedEventHandler(ErrorDataHandler);
 
-                Pro.OutputDataReceived += new DataReceivedEventHandler(OutputDataHandler);
-                Pro.ErrorDataReceived += new DataReceivedEventHandler(ErrorDataHandler);
+                    // Both streams are read asynchronously, so a full stderr buffer cannot block the
+                    // child while stdout is read.
+                    Pro.BeginOutputReadLine();
+                    Pro.BeginErrorReadLine();
+                    // WaitForExit() with no timeout also waits for the async readers to reach end of
+                    // stream, so the lists are complete after it.
+                    Pro.WaitForExit();
 
-                // Both streams are read asynchronously, so a full stderr buffer cannot block the
-                // child while stdout is read.
-                Pro.BeginOutputReadLine();
-                Pro.BeginErrorReadLine();
-                // WaitForExit() with no timeout also waits for the async readers to reach end of
-                // stream, so the lists are complete after it.
-                Pro.WaitForExit();
-
-                _CmdExitCode = Pro.ExitCode;
-
+                    _CmdExitCode = Pro.ExitCode;
+                }
             }
             catch (System.Exception ex)
             {
@@ -299,17 +299,19 @@ namespace CommTools
 
                 if (listCount > 0)
                 {
-                    // Reads the next listCount lines by position; a count larger than the lines
+                    // Reads on until listCount entries are found; fewer entries than the count
                     // left makes CmdOutput[i + j] throw.
-                    for (int j = 1; j <= listCount; j++)
+                    for (int j = 1, k = 1, column = -1; k <= listCount; j++)
                     {
                         string[] strs = CmdOutput[i + j].Split(':');
-                        // Lines are matched by a two-digit marker, so j = 3 expects "[03]";
-                        // continuation lines without a marker are skipped but still use up one of
-                        // the count.
-                        if (strs.Length > 0 && strs[0].Trim() == "[" + String.Format("{0:00}", j) + "]")
+                        // Entries are matched by a two-digit marker, so the third expects "[03]",
+                        // at the column of the first one; detail lines between them, such as a
+                        // network card's numbered addresses further in, are skipped.
+                        if (strs.Length > 0 && strs[0].Trim() == "[" + String.Format("{0:00}", k) + "]" && (column < 0 || CmdOutput[i + j].IndexOf('[') == column))
                         {
-                            lists.Add(CmdOutput[i + j].Replace("[" + String.Format("{0:00}", j) + "]:", "").Trim());
+                            column = CmdOutput[i + j].IndexOf('[');
+                            lists.Add(CmdOutput[i + j].Replace("[" + String.Format("{0:00}", k) + "]:", "").Trim());
+                            k++;
                         }
                     }
 

@@ -9,20 +9,22 @@ namespace CommTools
     public class WimFile : IDisposable
     {
         /// <summary>
-        /// One mounted image index: where it sits, and whether Mount created that folder and so
-        /// must remove it again.
+        /// One mounted image index: where it sits, whether Mount created that folder and so must
+        /// remove it again, and whether it is read-only, so that its changes are discarded.
         /// </summary>
         public class MountInfo
         {
             public string MountDir { get; set; }
             public uint MountIndex { get; set; }
             public bool isDirectoryCreated { get; set; }
+            public bool isReadOnly { get; set; }
 
-            public MountInfo(string mountDir, uint mountIndex, bool isDirectoryCreated = false)
+            public MountInfo(string mountDir, uint mountIndex, bool isDirectoryCreated = false, bool isReadOnly = false)
             {
                 this.MountDir = mountDir;
                 this.MountIndex = mountIndex;
                 this.isDirectoryCreated = isDirectoryCreated;
+                this.isReadOnly = isReadOnly;
             }
         }
 
@@ -55,12 +57,18 @@ namespace CommTools
             SetWimFile(wimFilePath);
         }
         /// <summary>
-        /// The finalizer calls DISM through UnmountAll; an exception here occurs on the finalizer
-        /// thread.
+        /// The finalizer calls DISM through UnmountAll; a failure there is passed over, since an
+        /// exception on the finalizer thread would end the process.
         /// </summary>
         ~WimFile()
         {
-            UnmountAll();
+            try
+            {
+                UnmountAll();
+            }
+            catch
+            {
+            }
         }
 
         // 设置 wim 文件
@@ -104,9 +112,9 @@ namespace CommTools
 
             if (retVal != 0)
             {
-                // Cleanup throws when DISM fails, which skips the folder removal and hides the
-                // apply error code.
-                Cleanup();
+                // A failing cleanup is passed over, so the folder is still removed and the apply
+                // error code is the one reported.
+                try { Cleanup(); } catch { }
 
                 if (isCreated)
                     Directory.Delete(applyDir, true);
@@ -149,7 +157,8 @@ namespace CommTools
 
             if (retVal != 0)
             {
-                Cleanup();
+                // As in Apply, a failing cleanup does not hide the mount error.
+                try { Cleanup(); } catch { }
 
                 if (isCreated)
                     Directory.Delete(mountDir);
@@ -158,7 +167,7 @@ namespace CommTools
                                     "(DISM: " + retVal.ToString("X8") + ").");
             }
             //mountIndex 内置于[] Hashtable , 用于检查是否挂载
-            _mountTable[mountIndex] = new MountInfo(mountDir, mountIndex, isCreated);
+            _mountTable[mountIndex] = new MountInfo(mountDir, mountIndex, isCreated, isReadOnly);
         }
 
         // 卸载所有镜像
@@ -184,9 +193,9 @@ namespace CommTools
                 throw new ArgumentException("Unmount failed. The index=" + mountIndex + " hasn't been mounted yet.", mountIndex.ToString());
 
             MountInfo mountInfo = _mountTable[mountIndex] as MountInfo;
-            // /discard drops every change made in the mounted image; a DISM failure throws before
-            // the entry is removed, so it stays tracked.
-            UnmountDir(mountInfo.MountDir);
+            // A writable mount commits its changes to the image and a read-only one discards
+            // them; a DISM failure throws before the entry is removed, so it stays tracked.
+            UnmountDir(mountInfo.MountDir, !mountInfo.isReadOnly);
 
             _mountTable.Remove(mountIndex);
 
@@ -195,7 +204,7 @@ namespace CommTools
                 Directory.Delete(mountInfo.MountDir, true);
         }
 
-        private void UnmountDir(string mountDir)
+        private void UnmountDir(string mountDir, bool commit)
         {
             if (string.IsNullOrEmpty(_wimFilePath))
                 throw new Exception("The wim file path has not been set.");
@@ -204,7 +213,7 @@ namespace CommTools
                 throw new ArgumentException("Mount directory is either null or empty string.", "strMountDir");
 
 
-            string[] options = { "/Unmount-Wim", "/MountDir:\"" + mountDir + "\"", "/discard" };
+            string[] options = { "/Unmount-Wim", "/MountDir:\"" + mountDir + "\"", commit ? "/commit" : "/discard" };
             int retVal = CommUtils.RunDism(options, true);
 
             if (retVal != 0)
