@@ -295,8 +295,9 @@ namespace BellaTo
                     Log.i("[AppLaunchPlg.gd_APPLaunchTile_MouseLeftButtonUp] Launch " + _strTitle + " URL: " + execute_URL);
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                Log.e("[AppLaunchPlg.gd_APPLaunchTile_MouseLeftButtonUp] Launch " + _strTitle + " failed.", ex);
             }
         }
 
@@ -320,14 +321,15 @@ namespace BellaTo
             {
 
                 //32:20 OS, 64:20,32 OS
-                RegistryKey rgkLocalMachine = Registry.LocalMachine.OpenSubKey(keyPath);
-                // First searches keyPath, which may be native or a Wow6432Node path left by an
-                // earlier call, then Wow6432Node. Where Wow6432Node is absent, OpenSubKey returns
-                // null and the catch repeats the search with the native key only. Exceptions
-                // thrown inside the catch reach the caller.
+                RegistryKey rgkLocalMachine = Registry.LocalMachine.OpenSubKey(checkkeyPath);
+                // First searches the native key, then Wow6432Node, and keyPath is set to the one
+                // that holds the GUID. Where Wow6432Node is absent, OpenSubKey returns null and the
+                // catch repeats the search with the native key only. Exceptions thrown inside the
+                // catch reach the caller.
                 checkkeyPath = @"SOFTWARE\Wow6432Node\Microsoft\Windows\CurrentVersion\Uninstall";
                 if (rgkLocalMachine.GetSubKeyNames().Contains(GUID))
                 {
+                    keyPath = "SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Uninstall";
                     checkflag = true;
                 }
                 else

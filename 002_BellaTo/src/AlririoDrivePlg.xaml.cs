@@ -167,7 +167,7 @@ namespace BellaTo
         {
             nint hKey;
             LogDebug.Log.i("[AlririoDrivePlg.QueryRegHKCU] Hook regedit: HKEY_CURRENT_USER\\" + AlririoDriveHKCURegPath);
-            ThreadEvent_HKCU = CreateEvent(System.IntPtr.Zero, true, false, "aa");
+            ThreadEvent_HKCU = CreateEvent(System.IntPtr.Zero, true, false, null);
 
             while (true)
             {
@@ -212,7 +212,7 @@ namespace BellaTo
         {
             nint hKey;
             LogDebug.Log.i("[AlririoDrivePlg.QueryRegHKLM] Hook regedit: HKEY_LOCAL_MACHINE\\" + AlririoDriveHKLMRegPath);
-            ThreadEvent_HKLM = CreateEvent(System.IntPtr.Zero, true, false, "bb");
+            ThreadEvent_HKLM = CreateEvent(System.IntPtr.Zero, true, false, null);
 
             while (true)
             {
@@ -325,10 +325,10 @@ namespace BellaTo
                 // "Install {1} from {0}. Or please visit {2}."
                 string temp = Application.Current.FindResource("MUI_AlririoDriveDesc") as string;
 
-                // Only the text before "{1}" goes through String.Format with MODELNAME as {0}. The
-                // hyperlink takes the place of "{1}", and the rest is appended unchanged. For the
-                // sample, IndexOf gives 8 and the tail starts at 11. If "{1}" is absent, Substring
-                // gets -1 and throws, and the remaining labels stay empty.
+                // The text before "{1}" goes through String.Format with MODELNAME as {0}. The
+                // hyperlink takes the place of "{1}", and the rest gets MODELNAME for its {0} too.
+                // For the sample, IndexOf gives 8 and the tail starts at 11. If "{1}" is absent,
+                // Substring gets -1 and throws, and the remaining labels stay empty.
                 int ModelNamePoint = temp.IndexOf("{1}");
                 int UrlStringPoint = ModelNamePoint + 3;
 
@@ -343,7 +343,7 @@ namespace BellaTo
                 hyperlink.Inlines.Add(execute_URL.ToString());
                 tb_AlririoDriveDesc.Inlines.Add(hyperlink);
 
-                string UrlStr = temp.Substring(UrlStringPoint);
+                string UrlStr = temp.Substring(UrlStringPoint).Replace("{0}", SettingCommon.MODELNAME);
                 tb_AlririoDriveDesc.Inlines.Add(UrlStr);
 
                 string tempTxt = Application.Current.FindResource("MUI_AlririoDriveSet") as string;

@@ -71,9 +71,9 @@ namespace BellaTo
                     // stays null and null is returned, so the next call tries again.
                     _pCareCenterPlg = new APPLanchPlg(_enPlgType, _strTitleName, _Colortitle, @"CareCenter_", "{A424844F-CDB3-45E2-BB77-1DDE4A091E76}", "{1AF41E84-3408-499A-8C93-8891F0612719}");
                 }
-                catch
+                catch (System.Exception ex)
                 {
-
+                    Log.e(NAME + " Create APPLanch() exception ---- " + ex.ToString());
                 }
             }
             return _pCareCenterPlg;

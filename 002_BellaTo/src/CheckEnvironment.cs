@@ -411,7 +411,8 @@ namespace BellaTo
 
         /// <summary>
         /// Only a non-empty name is cached, so an empty result makes the next call read the
-        /// registry again. The 32-bit registry view is tried before the 64-bit view.
+        /// registry again. The default registry view is tried first, then the 32-bit view, then the
+        /// 64-bit view.
         /// </summary>
         public static string LastLoginUserName
         {
@@ -425,7 +426,7 @@ namespace BellaTo
                 try
                 {
                     RegistryKey r = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Authentication\LogonUI");
-                    r.GetValue(@"LastLoggedOnSAMUser");
+                    objLastLoggedOnUserName = r.GetValue(@"LastLoggedOnSAMUser");
                 }
                 catch (Exception ex)
                 {

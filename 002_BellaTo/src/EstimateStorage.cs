@@ -85,7 +85,8 @@ namespace BellaTo
 		public void UpdateStorageInfo()
 		{
 			GetStorageInfo();
-			OccupyPercent = ((double)OccupySize / (double)TotalSize) * 100;
+			// No fixed drive read means no total, and then nothing is occupied.
+			OccupyPercent = TotalSize > 0 ? ((double)OccupySize / (double)TotalSize) * 100 : 0;
 
 		}
 		#endregion

@@ -363,7 +363,8 @@ namespace BellaTo
                     this.ScaleMainWnd.ScaleX = MainWindow.ScaleRate;
                     this.ScaleMainWnd.ScaleY = MainWindow.ScaleRate;
                     this.Height = WndHeight * MainWindow.ScaleRate;
-                    this.Width = WndWidth * MainWindow.ScaleRate;
+                    // From the width set so far, which is the Lite width on Lite models.
+                    this.Width = this.Width * MainWindow.ScaleRate;
                     this.Top = 0;
                     this.Left = 0;
                 }
@@ -575,11 +576,22 @@ namespace BellaTo
                 
                 // Disconnect frees the single instance for the next client, and the new
                 // BeginWaitForConnection keeps the server listening. An exception earlier in the
-                // outer block skips both.
+                // outer block is logged and does both in the catch.
                 namedPipeServerStream.Disconnect();
                 namedPipeServerStream.BeginWaitForConnection(new AsyncCallback(WaitForConnectionCallBack), namedPipeServerStream);
             }
-            catch { }
+            catch (Exception ex)
+            {
+                Log.e("[MainWindow.WaitForConnectionCallBack] connection failed.", ex);
+                try
+                {
+                    NamedPipeServerStream namedPipeServerStream = (NamedPipeServerStream)iar.AsyncState;
+                    if (namedPipeServerStream.IsConnected)
+                        namedPipeServerStream.Disconnect();
+                    namedPipeServerStream.BeginWaitForConnection(new AsyncCallback(WaitForConnectionCallBack), namedPipeServerStream);
+                }
+                catch { }
+            }
         }
 
         /// <summary>

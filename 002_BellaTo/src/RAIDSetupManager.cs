@@ -62,8 +62,9 @@ namespace BellaTo
                     // installed. The exe is built from the entry's InstallLocation.
                     _pRAIDSetupPlg = new APPLanchPlg(_enPlgType, _strTitleName, _Colortitle, @"Raidsetup_", "{409CB30E-E457-4008-9B1A-ED1B9EA21140}", null);
                 }
-                catch
+                catch (System.Exception ex)
                 {
+                    Log.e(NAME + " Create APPLanch() exception ---- " + ex.ToString());
                 }
             }
             // This is null if the tile constructor threw, and the next call retries.

@@ -702,7 +702,9 @@ namespace BellaTo
                         this.ModifyStatusValue(this.img_DorrilixLogo, infodata.Data, "Dorrilix_Bianco");
                         break;
                     default:
-                        this.ModifyStatusValue(this.img_DorrilixLogo, infodata.Data, "Dorrilix");
+                        // As in the constructor, the pink theme's logo set above is kept.
+                        if (theme != Theme.HelloKitty)
+                            this.ModifyStatusValue(this.img_DorrilixLogo, infodata.Data, "Dorrilix");
                         break;
                 }
             }
@@ -783,12 +785,11 @@ namespace BellaTo
                             Application.Current.MainWindow.Topmost = true;
                             Application.Current.MainWindow.Topmost = false;
 
-                            // Reset before the dialog opens; UpdatePairStatus(true) sets it while
-                            // the dialog is open, and it is read after ShowDialog returns.
-                            _bIsPairSuccess = false;
-
                             if (this._pPincodeWindow == null)
                             {
+                                // Reset before the dialog opens; UpdatePairStatus(true) sets it
+                                // while the dialog is open, and it is read after ShowDialog returns.
+                                _bIsPairSuccess = false;
                                 _pPincodeWindow = new PinCodeWindow("");
                                 _pPincodeWindow.UpdatePinCode(_strPinCode);
                                 _pPincodeWindow.SetPinCodeVisibility();
@@ -835,13 +836,15 @@ namespace BellaTo
             try
             {
                 string path = Environment.CurrentDirectory;               
-                Process tmpProcess = new Process();
-                // The helper is looked up in the working directory; a failure to start is
-                // swallowed and the pin code still goes ahead.
-                tmpProcess.StartInfo.FileName = path + @"\SwitchToDesktop.exe";
-                tmpProcess.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
-                tmpProcess.Start();
-                tmpProcess.WaitForExit();
+                using (Process tmpProcess = new Process())
+                {
+                    // The helper is looked up in the working directory; a failure to start is
+                    // swallowed and the pin code still goes ahead.
+                    tmpProcess.StartInfo.FileName = path + @"\SwitchToDesktop.exe";
+                    tmpProcess.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
+                    tmpProcess.Start();
+                    tmpProcess.WaitForExit();
+                }
             }
             catch { }
         }

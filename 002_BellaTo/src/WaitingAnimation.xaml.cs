@@ -124,13 +124,29 @@ namespace BellaTo
 
         /// <summary>
         /// Loaded can fire again when the control re-enters the tree. The null check builds the
-        /// strip and starts the timer only once.
+        /// strip only once; a later Loaded starts the timer that Unloaded stopped again.
         /// </summary>
         private void UserControl_Loaded(object sender, RoutedEventArgs e)
         {
             if (_gd_TranBox == null)
             {
                 WaitingAnimation_2(_Type);
+            }
+            else if (_timer != null)
+            {
+                _timer.Change(0, 300 / 20 * 3);
+            }
+        }
+
+        /// <summary>
+        /// Out of the tree, or with its window closed, the control stops its timer, so it neither
+        /// ticks on nor is kept alive by it.
+        /// </summary>
+        private void UserControl_Unloaded(object sender, RoutedEventArgs e)
+        {
+            if (_timer != null)
+            {
+                _timer.Change(System.Threading.Timeout.Infinite, System.Threading.Timeout.Infinite);
             }
         }
     }
