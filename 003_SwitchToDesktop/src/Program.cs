@@ -15,7 +15,7 @@ namespace SwitchToDesktop
                 Console.WriteLine("[INFO] Current mode is StartMenu.");
                 CommUtils.SwitchBetweenDesktopAndStartMenu();
             }
-            else if (CommUtils.IsMetroAppFromWindow(Process.GetCurrentProcess().MainWindowHandle))
+            else if (CommUtils.IsMetroAppFromWindow(Win32Api.GetForegroundWindow()))
             {
                 Console.WriteLine("[INFO] Current mode is MetroApp.");
                 CommUtils.SwitchToDesktopFromMetroApp();
