@@ -85,7 +85,7 @@ namespace SMBIOS
                 connection = new ConnectionOptions();
                 connection.Impersonation = ImpersonationLevel.Impersonate;
                 connection.EnablePrivileges = true;
-                scope = new ManagementScope(@"\\root\wmi", connection);
+                scope = new ManagementScope(@"\\.\root\wmi", connection);
                 scope.Connect();
                 // Returns the raw firmware table as a single byte array along with its Size
                 // property.

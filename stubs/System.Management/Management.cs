@@ -45,15 +45,25 @@ namespace System.Management
     public class ManagementScope
     {
         internal string Namespace { get; }
+        internal string Server { get; } = ".";
 
+        /// <summary>A path that starts with \\ names a server first: \\.\root\wmi is this machine's root\wmi.</summary>
         public ManagementScope(string path, ConnectionOptions options)
         {
+            if (path.StartsWith(@"\\"))
+            {
+                int end = (path + @"\").IndexOf('\\', 2);
+                Server = path.Substring(2, end - 2);
+                path = path.Substring(Math.Min(end + 1, path.Length));
+            }
             int root = path.IndexOf(@"root\", StringComparison.OrdinalIgnoreCase);
             Namespace = root >= 0 ? path.Substring(root) : path.Trim('\\');
         }
 
         public void Connect()
         {
+            if (Server != "." && !string.Equals(Server, Environment.MachineName, StringComparison.OrdinalIgnoreCase) && !string.Equals(Server, "localhost", StringComparison.OrdinalIgnoreCase))
+                throw new ManagementException("The RPC server is unavailable.");
             if (!Repository.Instances().Any(i => string.Equals(i.Namespace, Namespace, StringComparison.OrdinalIgnoreCase)))
                 throw new ManagementException("Invalid namespace");
         }
