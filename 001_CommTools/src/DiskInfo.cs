@@ -24,12 +24,12 @@ namespace CommTools
 				objQuery = new WqlObjectQuery("select * from Win32_DiskDrive");
 
 			// 執行搜尋
-			ManagementObjectSearcher objSearcher = new ManagementObjectSearcher(objQuery);
-			ManagementObjectCollection objCollection = objSearcher.Get();
-
 			// 搜尋到的硬碟，加入此class，到Disks這個List內。
+			using (ManagementObjectSearcher objSearcher = new ManagementObjectSearcher(objQuery))
+			using (ManagementObjectCollection objCollection = objSearcher.Get())
 			foreach (ManagementObject diskDrive in objCollection)
-				this.Add(new DiskInfo(Convert.ToUInt32(diskDrive[DiskInfo.WmiDiskDrive.Index.ToString()])));
+				using (diskDrive)
+					this.Add(new DiskInfo(Convert.ToUInt32(diskDrive[DiskInfo.WmiDiskDrive.Index.ToString()])));
 		}
 
 		/// <summary>
@@ -57,10 +57,9 @@ namespace CommTools
 				objQuery = new WqlObjectQuery("select * from Win32_DiskDrive");
 
 			// 搜尋硬碟
-			ManagementObjectSearcher objSearcher = new ManagementObjectSearcher(objQuery);
-			ManagementObjectCollection objCollection = objSearcher.Get();
-
 			// 搜尋到硬碟，把硬碟資料列出來。
+			using (ManagementObjectSearcher objSearcher = new ManagementObjectSearcher(objQuery))
+			using (ManagementObjectCollection objCollection = objSearcher.Get())
 			foreach (ManagementObject diskDrive in objCollection)
 				Console.WriteLine(diskDrive);
 		}

@@ -13,8 +13,8 @@ namespace CommTools
 		{
 			// Only partitions that back a logical disk appear in this association, so partitions
 			// without a drive letter are never listed.
-			ManagementObjectSearcher searcher = new ManagementObjectSearcher(new ObjectQuery($"SELECT * FROM Win32_LogicalDiskToPartition"));
-			ManagementObjectCollection collection = searcher.Get();
+			using (ManagementObjectSearcher searcher = new ManagementObjectSearcher(new ObjectQuery($"SELECT * FROM Win32_LogicalDiskToPartition")))
+			using (ManagementObjectCollection collection = searcher.Get())
 			foreach (ManagementObject onePartition in collection)
 			{
 				// Antecedent is the Win32_DiskPartition path and Dependent the Win32_LogicalDisk
@@ -42,8 +42,8 @@ namespace CommTools
 		/// </summary>
 		public static void ShowAllPartitions()
 		{
-			ManagementObjectSearcher searcher = new ManagementObjectSearcher(new ObjectQuery($"SELECT * FROM Win32_LogicalDiskToPartition"));
-			ManagementObjectCollection collection = searcher.Get();
+			using (ManagementObjectSearcher searcher = new ManagementObjectSearcher(new ObjectQuery($"SELECT * FROM Win32_LogicalDiskToPartition")))
+			using (ManagementObjectCollection collection = searcher.Get())
 			foreach (ManagementObject oneItem in collection)
 			{
 				Console.WriteLine(oneItem["Antecedent"].ToString());

@@ -253,13 +253,11 @@ namespace BellaTo
             {
                 try
                 {
-                    ManagementObjectSearcher searcher = new ManagementObjectSearcher("select * from Win32_ComputerSystem");
-
-                    ManagementObjectCollection oCollection = searcher.Get();
-
                     // The loop does not stop early, so with several objects the last manufacturer
                     // read wins. A read error sets the default, but a later object can still
                     // overwrite it.
+                    using (ManagementObjectSearcher searcher = new ManagementObjectSearcher("select * from Win32_ComputerSystem"))
+                    using (ManagementObjectCollection oCollection = searcher.Get())
                     foreach (ManagementObject oManagement in oCollection)
                     {
                         try

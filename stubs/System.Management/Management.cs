@@ -104,7 +104,8 @@ namespace System.Management
         public PropertyData this[string propertyName] => new PropertyData { Value = _owner[propertyName] };
     }
 
-    public class ManagementObject
+    /// <summary>Holds no connection of its own, so Dispose has nothing to release.</summary>
+    public class ManagementObject : IDisposable
     {
         private readonly string _path;
         private Repository.Instance _instance;
@@ -129,9 +130,11 @@ namespace System.Management
         public PropertyDataCollection Properties => new PropertyDataCollection(this);
 
         public override string ToString() => Instance.Path;
+
+        public void Dispose() { }
     }
 
-    public class ManagementObjectCollection : IEnumerable
+    public class ManagementObjectCollection : IEnumerable, IDisposable
     {
         private readonly List<ManagementObject> _objects;
 
@@ -140,9 +143,11 @@ namespace System.Management
         public int Count => _objects.Count;
 
         public IEnumerator GetEnumerator() => _objects.GetEnumerator();
+
+        public void Dispose() { }
     }
 
-    public class ManagementObjectSearcher
+    public class ManagementObjectSearcher : IDisposable
     {
         private static readonly Regex Wql = new Regex(@"^\s*select\s+\*\s+from\s+(\w+)\s*(?:where\s+\(?\s*(\w+)\s+like\s+[""']([^""']*)[""']\s*\)?\s*)?$", RegexOptions.IgnoreCase);
         private readonly string _namespace;
@@ -176,6 +181,8 @@ namespace System.Management
             }
             return new ManagementObjectCollection(instances.Select(i => new ManagementObject(i)));
         }
+
+        public void Dispose() { }
     }
 
     /// <summary>The instances of the repository file, read anew for every query.</summary>
