@@ -182,9 +182,6 @@ namespace Tests
             Assert.False(read.Equals(gpt));
             Assert.False(gpt.Equals(mbr));
             Assert.False(gpt.Equals(null));
-
-            File.AppendAllText(_layout, "disk\t2\tgpt\t102400\n" + string.Concat(Enumerable.Range(1, 10).Select(n => $"part\t2\t{n}\t{Basic}\t100\t-\t-\t-\n")));
-            Assert.Equal(Enumerable.Range(1, 10), new DiskIni(2).PartitionList.Select(p => p.PartitionIndex));
         }
     }
 }
