@@ -318,8 +318,8 @@ namespace CommTools
         /// <exception cref="System.IO.IOException"/>
         public static void EjectMedia(char driveLetter)
         {
-            string Path = "\\\\.\\" + driveLetter + ":";
-            IntPtr handle = Win32Api.CreateFile(Path, 3221225472u, 0u, IntPtr.Zero, 3, 0, IntPtr.Zero);
+            string devicePath = "\\\\.\\" + driveLetter + ":";
+            IntPtr handle = Win32Api.CreateFile(devicePath, 3221225472u, 0u, IntPtr.Zero, 3, 0, IntPtr.Zero);
             if ((long)handle == -1L)
             {
                 throw new IOException("Unable to open drive " + driveLetter);
@@ -405,7 +405,7 @@ namespace CommTools
             List<string> unUsedLetter = new List<string>();
             string[] usedLetter = DriveInfo.GetDrives().Select(driveLetterSelector).ToArray();
             // UpperCase A && A + 25 (Z).
-            for (int i = (int)Convert.ToInt16('A'); i <= (int)Convert.ToInt16('Z'); i++)
+            for (int i = Convert.ToInt16('A'); i <= Convert.ToInt16('Z'); i++)
             {
                 if (!usedLetter.Contains(Convert.ToChar(i).ToString(), StringComparer.OrdinalIgnoreCase))
                 {

@@ -33,21 +33,21 @@ namespace CommTools
 			// A null dbi.Name makes the Split below throw NullReferenceException.
 			LanrizoLogger.LogTrace($"Get device name of \"{dbi.Name}\" ...");
 			// Split the full device name into parts.
-			string[] splt = dbi.Name.Split('#');
+			string[] parts = dbi.Name.Split('#');
 			// The interface path is split at '#'. For "\\?\USB#VID_1&PID_2#ABC#{guid}" the parts
 			// are "\\?\USB", the hardware id and the instance id, and these name the key under
 			// Enum. With fewer than three parts no registry lookup is made and the empty string is
 			// returned.
-			if (splt.Length >= 3)
+			if (parts.Length >= 3)
 			{
 				// device class part (after the "\\?\" prefix)
-				string deviceClass = splt[0].Substring(splt[0].IndexOf(@"?\") + 2);
+				string deviceClass = parts[0].Substring(parts[0].IndexOf(@"?\") + 2);
 
 				// hardware id part
-				string hardwareId = splt[1];
+				string hardwareId = parts[1];
 
 				// instance id part
-				string instanceId = splt[2];
+				string instanceId = parts[2];
 
 				// Open the device registry key for this device name.
 				string regPath = $@"SYSTEM\CurrentControlSet\Enum\{deviceClass}\{hardwareId}\{instanceId}";

@@ -208,9 +208,9 @@ namespace CommTools
 				// Any failure, including a null property value, is logged and returns null.
 				return Disk[property.ToString()].ToString();
 			}
-			catch (Exception e)
+			catch (Exception)
 			{
-				LanrizoLogger.Log(LogLevel.Warn, $"{this} : Can't get the property\"{property.ToString()}\" of disk.");
+				LanrizoLogger.Log(LogLevel.Warn, $"{this} : Can't get the property\"{property}\" of disk.");
 				return null;
 			}
 		}
@@ -220,7 +220,7 @@ namespace CommTools
 		public override string ToString()
 		{
 			// Size is already in MiB, so 476940 / 1024 shows 465GB, truncated.
-			return $"{Index}: {Model} ({(Size / 1024).ToString()}GB)";
+			return $"{Index}: {Model} ({Size / 1024}GB)";
 		}
 
 		//直接把DiskInfo內的資料列出來。

@@ -134,7 +134,7 @@ namespace CommTools
 
                     PartitionList.Add(new Partition(this, partition)
                     {
-                        DiskIndex = Convert.ToInt32(diskIndex),
+                        DiskIndex = diskIndex,
                         PartitionIndex = Convert.ToInt32(partition), Label = label,
                         FileSystem = fileSystem, Guid = guid
                     });
@@ -191,8 +191,8 @@ namespace CommTools
                 {
                     PartitionList.Add(new Partition(this, partitionIndex.ToString())
                     {
-                        DiskIndex = Convert.ToInt32(diskIndex),
-                        PartitionIndex = Convert.ToInt32(partitionIndex),
+                        DiskIndex = diskIndex,
+                        PartitionIndex = partitionIndex,
                         Guid = guid
                     });
 
@@ -257,8 +257,7 @@ namespace CommTools
         {
             List<string> output = new List<string>();
 
-            var scriptPath = string.Empty;
-            scriptPath = System.IO.Path.GetTempFileName();
+            var scriptPath = System.IO.Path.GetTempFileName();
 
             using(var writer = new System.IO.StreamWriter(scriptPath))
             {

@@ -112,8 +112,7 @@ namespace CommTools
 
         public void Format(FileSystemType fs, string label, Boolean quick)
         {
-            string buffer = string.Empty;
-            buffer = buffer + "format fs=" + fs;
+            string buffer = "format fs=" + fs;
             // A null label is not equal to string.Empty and produces label="".
             if (label != string.Empty)
                 buffer = buffer + " label=\"" + label + "\"";

@@ -109,7 +109,7 @@ namespace CommTools
 						var equalsIndex = currentLine.IndexOf('=');
 
 						// get property name
-						var propertyName = (string)null;
+						string propertyName = null;
 						if(equalsIndex >= 0)
 						{
 							propertyName = currentLine.Substring(0, equalsIndex).Trim();

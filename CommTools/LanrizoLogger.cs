@@ -226,8 +226,7 @@ namespace CommTools
                 Monitor.Enter(_locker, ref lockTaken);
                 // Rolling the log file. It runs under the lock, so only one thread replaces
                 // _fileWriterObject and no other thread writes to the one it closes.
-                LogReturnCode ret;
-                ret = RollingFile();
+                LogReturnCode ret = RollingFile();
                 if (ret != LogReturnCode.Success)
                     return ret;
 

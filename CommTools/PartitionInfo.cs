@@ -13,16 +13,16 @@ namespace CommTools
 		{
 			// Only partitions that back a logical disk appear in this association, so partitions
 			// without a drive letter are never listed.
-			using (ManagementObjectSearcher searcher = new ManagementObjectSearcher(new ObjectQuery($"SELECT * FROM Win32_LogicalDiskToPartition")))
+			using (ManagementObjectSearcher searcher = new ManagementObjectSearcher(new ObjectQuery("SELECT * FROM Win32_LogicalDiskToPartition")))
 			using (ManagementObjectCollection collection = searcher.Get())
-			foreach (ManagementObject onePartition in collection)
+			foreach (ManagementObject association in collection)
 			{
 				// Antecedent is the Win32_DiskPartition path and Dependent the Win32_LogicalDisk
 				// path. The partition is opened here only to compare its DiskIndex, and
 				// PartitionInfo opens both paths again.
-				ManagementObject tempObj = new ManagementObject(onePartition["Antecedent"].ToString());
-				if (Convert.ToUInt32(tempObj[PartitionInfo.WmiDiskPartition.DiskIndex.ToString()]) == diskIndex)
-					this.Add(new PartitionInfo(onePartition["Antecedent"].ToString(), onePartition["Dependent"].ToString()));
+				ManagementObject diskPartition = new ManagementObject(association["Antecedent"].ToString());
+				if (Convert.ToUInt32(diskPartition[PartitionInfo.WmiDiskPartition.DiskIndex.ToString()]) == diskIndex)
+					this.Add(new PartitionInfo(association["Antecedent"].ToString(), association["Dependent"].ToString()));
 			}
 		}
 
@@ -42,7 +42,7 @@ namespace CommTools
 		/// </summary>
 		public static void ShowAllPartitions()
 		{
-			using (ManagementObjectSearcher searcher = new ManagementObjectSearcher(new ObjectQuery($"SELECT * FROM Win32_LogicalDiskToPartition")))
+			using (ManagementObjectSearcher searcher = new ManagementObjectSearcher(new ObjectQuery("SELECT * FROM Win32_LogicalDiskToPartition")))
 			using (ManagementObjectCollection collection = searcher.Get())
 			foreach (ManagementObject oneItem in collection)
 			{
@@ -294,9 +294,9 @@ namespace CommTools
 				// constructor, is logged and returns null.
 				return DiskPartition[property.ToString()].ToString();
 			}
-			catch (Exception e)
+			catch (Exception)
 			{
-				LanrizoLogger.Log(LogLevel.Warn, $"{this} : Can't get the property\"{property.ToString()}\" of partition.");
+				LanrizoLogger.Log(LogLevel.Warn, $"{this} : Can't get the property\"{property}\" of partition.");
 				return null;
 			}
 		}
@@ -312,9 +312,9 @@ namespace CommTools
 				// constructor, is logged and returns null.
 				return LogicalDisk[property.ToString()].ToString();
 			}
-			catch (Exception e)
+			catch (Exception)
 			{
-				LanrizoLogger.Log(LogLevel.Warn, $"{this} : Can't get the property\"{property.ToString()}\" of partition.");
+				LanrizoLogger.Log(LogLevel.Warn, $"{this} : Can't get the property\"{property}\" of partition.");
 				return null;
 			}
 		}

@@ -13,7 +13,7 @@ namespace CommTools
     /// </summary>
     public class Systeminfo
     {
-        #region .
+        #region Hyper-V requirements
 
         /// <summary>
         /// These keys are matched against the start of a trimmed output line, so the first one

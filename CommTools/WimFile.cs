@@ -210,7 +210,7 @@ namespace CommTools
                 throw new Exception("The wim file path has not been set.");
 
             if (string.IsNullOrEmpty(mountDir))
-                throw new ArgumentException("Mount directory is either null or empty string.", "strMountDir");
+                throw new ArgumentException("Mount directory is either null or empty string.", "mountDir");
 
 
             string[] options = { "/Unmount-Wim", "/MountDir:\"" + mountDir + "\"", commit ? "/commit" : "/discard" };
