@@ -19,7 +19,7 @@ namespace SMBIOS
         public SM()
         {
             Init_Num_Dev();
-            GetBIOSInfo();
+            ReadSMBIOSTable();
         }
         private Dictionary<int, List<Dictionary<int, string>>> SMdata = new Dictionary<int, List<Dictionary<int, string>>>();
         public enum _SMBIOS
@@ -75,26 +75,23 @@ namespace SMBIOS
             ClockSpeed, // 2 bytes
         }
 
-        private void GetBIOSInfo()
+        private void ReadSMBIOSTable()
         {
             try
             {
-                ManagementScope scope = null;
-                ConnectionOptions connection = null;
-
-                connection = new ConnectionOptions();
+                ConnectionOptions connection = new ConnectionOptions();
                 connection.Impersonation = ImpersonationLevel.Impersonate;
                 connection.EnablePrivileges = true;
-                scope = new ManagementScope(@"\\.\root\wmi", connection);
+                ManagementScope scope = new ManagementScope(@"\\.\root\wmi", connection);
                 scope.Connect();
                 // Returns the raw firmware table as a single byte array along with its Size
                 // property.
                 WqlObjectQuery query = new WqlObjectQuery("select * from MSSMBios_RawSMBiosTables");
-                ManagementObjectSearcher query1 = new ManagementObjectSearcher(scope, query);
+                ManagementObjectSearcher searcher = new ManagementObjectSearcher(scope, query);
                 int lenSMBIOSData = 0;
                 // Only the first non-null object is used. Its Size sets how many bytes Parsing
                 // walks.
-                foreach (ManagementObject queryObj in query1.Get()) // All of System byte Array
+                foreach (ManagementObject queryObj in searcher.Get()) // All of System byte Array
                 {
                     if (queryObj != null)
                     {
@@ -109,7 +106,7 @@ namespace SMBIOS
                     byte[] aSMBIOSData = new byte[lenSMBIOSData];
                     // The same query is run a second time to fetch the bytes. Parsing assumes the
                     // array holds at least Size bytes.
-                    foreach (ManagementObject queryObj in query1.Get())
+                    foreach (ManagementObject queryObj in searcher.Get())
                     {
                            if (queryObj != null)
                         {
@@ -129,8 +126,8 @@ namespace SMBIOS
         }
         private void Parsing(byte[] aSMBIOSData, int size)
         {
-            List<Dictionary<int, string>> Sdata = new List<Dictionary<int, string>>();
-            List<Dictionary<int, string>> Edata = new List<Dictionary<int, string>>();
+            List<Dictionary<int, string>> systemData = new List<Dictionary<int, string>>();
+            List<Dictionary<int, string>> memoryData = new List<Dictionary<int, string>>();
             int len = 0;
             // Each pass consumes one whole structure: the formatted part plus its string set,
             // which ends at the first pair of zero bytes. len counts the bytes consumed so far
@@ -155,11 +152,11 @@ namespace SMBIOS
                         break;
                     }
                 }
-                if (1 == aSMBIOSData[0])
+                if ((int)_SMBIOS.Sys_Info == aSMBIOSData[0])
                 {
                     Dictionary<int, string> INFO_SYS = new Dictionary<int, string>();
                     string[] type1 = new string[6];
-                    string stemp = string.Empty;
+                    string uuid = string.Empty;
                     // Fields are kept as strings keyed by _SystemInfo values. String fields first
                     // hold their one-based string number and are replaced with the text further
                     // down.
@@ -169,46 +166,46 @@ namespace SMBIOS
                     // an Int32. For example, 0x10 0x00 gives "16".
                     byte[] temp = { aSMBIOSData[2], aSMBIOSData[3], 0, 0 };
                     INFO_SYS.Add((int)_SystemInfo.Handle, BitConverter.ToInt32(temp, 0).ToString());
-                    INFO_SYS.Add((int)_SystemInfo.Manufacturer, (aSMBIOSData[4]).ToString());
+                    INFO_SYS.Add((int)_SystemInfo.Manufacturer, aSMBIOSData[4].ToString());
                     INFO_SYS.Add((int)_SystemInfo.ProductName, aSMBIOSData[5].ToString());
                     INFO_SYS.Add((int)_SystemInfo.Version, aSMBIOSData[6].ToString());
                     INFO_SYS.Add((int)_SystemInfo.SerialNumber, aSMBIOSData[7].ToString());
                     // Builds the UUID text from bytes 8 to 23. The first three groups are taken in
                     // reverse byte order and the last two in stored order. Each byte is written in
                     // decimal, not hex, so bytes 0x78 0x56 0x34 0x12 at 8..11 give "18 52 86 120".
-                    stemp += aSMBIOSData[11].ToString();
-                    stemp += " ";
-                    stemp += aSMBIOSData[10].ToString();
-                    stemp += " ";
-                    stemp += aSMBIOSData[9].ToString();
-                    stemp += " ";
-                    stemp += aSMBIOSData[8].ToString();
-                    stemp += '-';
-                    stemp += aSMBIOSData[13].ToString();
-                    stemp += " ";
-                    stemp += aSMBIOSData[12].ToString();
-                    stemp += '-';
-                    stemp += aSMBIOSData[15].ToString();
-                    stemp += " ";
-                    stemp += aSMBIOSData[14].ToString();
-                    stemp += '-';
-                    stemp += aSMBIOSData[16].ToString();
-                    stemp += " ";
-                    stemp += aSMBIOSData[17].ToString();
-                    stemp += '-';
-                    stemp += aSMBIOSData[18].ToString();
-                    stemp += " ";
-                    stemp += aSMBIOSData[19].ToString();
-                    stemp += " ";
-                    stemp += aSMBIOSData[20].ToString();
-                    stemp += " ";
-                    stemp += aSMBIOSData[21].ToString();
-                    stemp += " ";
-                    stemp += aSMBIOSData[22].ToString();
-                    stemp += " ";
-                    stemp += aSMBIOSData[23].ToString();
+                    uuid += aSMBIOSData[11].ToString();
+                    uuid += " ";
+                    uuid += aSMBIOSData[10].ToString();
+                    uuid += " ";
+                    uuid += aSMBIOSData[9].ToString();
+                    uuid += " ";
+                    uuid += aSMBIOSData[8].ToString();
+                    uuid += '-';
+                    uuid += aSMBIOSData[13].ToString();
+                    uuid += " ";
+                    uuid += aSMBIOSData[12].ToString();
+                    uuid += '-';
+                    uuid += aSMBIOSData[15].ToString();
+                    uuid += " ";
+                    uuid += aSMBIOSData[14].ToString();
+                    uuid += '-';
+                    uuid += aSMBIOSData[16].ToString();
+                    uuid += " ";
+                    uuid += aSMBIOSData[17].ToString();
+                    uuid += '-';
+                    uuid += aSMBIOSData[18].ToString();
+                    uuid += " ";
+                    uuid += aSMBIOSData[19].ToString();
+                    uuid += " ";
+                    uuid += aSMBIOSData[20].ToString();
+                    uuid += " ";
+                    uuid += aSMBIOSData[21].ToString();
+                    uuid += " ";
+                    uuid += aSMBIOSData[22].ToString();
+                    uuid += " ";
+                    uuid += aSMBIOSData[23].ToString();
 
-                    INFO_SYS.Add((int)_SystemInfo.UUID, stemp);
+                    INFO_SYS.Add((int)_SystemInfo.UUID, uuid);
                     INFO_SYS.Add((int)_SystemInfo.WakeupType, aSMBIOSData[24].ToString());
                     INFO_SYS.Add((int)_SystemInfo.SKUnumber, aSMBIOSData[25].ToString());
                     INFO_SYS.Add((int)_SystemInfo.Family, aSMBIOSData[26].ToString());
@@ -235,12 +232,12 @@ namespace SMBIOS
                         ? type1[Convert.ToInt32(INFO_SYS[(int)_SystemInfo.SKUnumber]) - 1] : "EMPTY";
                     INFO_SYS[(int)_SystemInfo.Family] = Convert.ToInt32(INFO_SYS[(int)_SystemInfo.Family]) != 0
                         ? type1[Convert.ToInt32(INFO_SYS[(int)_SystemInfo.Family]) - 1] : "EMPTY";
-                    // This count must move together with Sdata, because GetSMInfo(type, field)
+                    // This count must move together with systemData, because GetSMInfo(type, field)
                     // uses it as the upper bound when it indexes the list.
                     Number_of_Device[(int)_SMBIOS.Sys_Info]++;
-                    Sdata.Add(INFO_SYS);
+                    systemData.Add(INFO_SYS);
                 }
-                else if (17 == aSMBIOSData[0])
+                else if ((int)_SMBIOS.MemoryDevice == aSMBIOSData[0])
                 {
                     Dictionary<int, string> INFO_MEMORY = new Dictionary<int, string>();
                     string[] type17 = new string[6];
@@ -268,7 +265,7 @@ namespace SMBIOS
                     temp[0] = aSMBIOSData[19]; temp[1] = aSMBIOSData[20];
                     // Written as four hex digits with a "0x" prefix. For example, bytes 0x80 0x00
                     // give "0x0080".
-                    var typedetail = ("0x") + string.Format("{0:X4}", BitConverter.ToInt32(temp, 0));
+                    var typedetail = "0x" + string.Format("{0:X4}", BitConverter.ToInt32(temp, 0));
                     INFO_MEMORY.Add((int)_MemeryDevice.TypeDetail, typedetail);
                     temp[0] = aSMBIOSData[21]; temp[1] = aSMBIOSData[22];
                     INFO_MEMORY.Add((int)_MemeryDevice.Speed, BitConverter.ToInt32(temp, 0).ToString());
@@ -301,7 +298,7 @@ namespace SMBIOS
                     INFO_MEMORY[(int)_MemeryDevice.AssetTag] = Convert.ToInt32(INFO_MEMORY[(int)_MemeryDevice.AssetTag]) != 0 ? type17[Convert.ToInt32(INFO_MEMORY[(int)_MemeryDevice.AssetTag]) - 1] : "EMPTY";
                     INFO_MEMORY[(int)_MemeryDevice.PartNumber] = Convert.ToInt32(INFO_MEMORY[(int)_MemeryDevice.PartNumber]) != 0 ? type17[Convert.ToInt32(INFO_MEMORY[(int)_MemeryDevice.PartNumber]) - 1] : "EMPTY";
                     Number_of_Device[(int)_SMBIOS.MemoryDevice]++;
-                    Edata.Add(INFO_MEMORY);
+                    memoryData.Add(INFO_MEMORY);
                 }
                 // Shifts the table left by the size of the structure just read, so index 0 is
                 // the start of the following structure.
@@ -309,8 +306,8 @@ namespace SMBIOS
             }
             // Both keys are always added, even when the list is empty. Because this Add runs only
             // once, Parsing can only be called once per instance.
-            SMdata.Add(1, Sdata); // Type == 1
-            SMdata.Add(17, Edata);// Type == 17
+            SMdata.Add((int)_SMBIOS.Sys_Info, systemData);
+            SMdata.Add((int)_SMBIOS.MemoryDevice, memoryData);
 
         }
 
@@ -332,15 +329,15 @@ namespace SMBIOS
 
         }
         /// <summary>
-        /// type is a table type and filed is a field key from the matching enum. It returns one
+        /// type is a table type and field is a field key from the matching enum. It returns one
         /// string per parsed structure, in table order. A type with a count of zero returns an
         /// empty list without touching SMdata.
         /// </summary>
-        public List<string> GetSMInfo(int type, int filed)
+        public List<string> GetSMInfo(int type, int field)
         {
             List<string> strlist = new List<string>();
             for (int i = 0; i < Number_of_Device[type]; i++)
-                strlist.Add(SMdata[type][i][filed]);
+                strlist.Add(SMdata[type][i][field]);
             return strlist;
         }
         /// <summary>
