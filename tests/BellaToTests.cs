@@ -14,7 +14,7 @@ namespace Tests
     /// </summary>
     public class BellaToTests : IDisposable
     {
-        static readonly string Project = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../002_BellaTo");
+        static readonly string Project = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../BellaTo");
         static readonly XNamespace X = "http://schemas.microsoft.com/winfx/2006/xaml";
         readonly TempDir _dir = new TempDir();
 
@@ -42,7 +42,7 @@ namespace Tests
         {
             var defined = Kinds("Resource/Style/AlririoStyle_96.xaml").Concat(Kinds("Resource/MUI/en.xaml")).ToDictionary(p => p.Key, p => p.Value);
             var needed = new List<(string Key, string Kind)>();
-            foreach (string file in Directory.GetFiles(Path.Combine(Project, "src"), "*.cs"))
+            foreach (string file in Directory.GetFiles(Project, "*.cs"))
             {
                 string code = File.ReadAllText(file);
                 // Named outright: the cast or the target says what the key must be.
