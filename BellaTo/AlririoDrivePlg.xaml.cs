@@ -66,14 +66,14 @@ namespace BellaTo
             // changes.
             if (Exists_APP(Program_GUID))
             {
-                gd_Unindatll.Visibility = Visibility.Hidden;
+                gd_Uninstall.Visibility = Visibility.Hidden;
                 QueryAlririoDriveReady();
 
                 execute_flag = true;
             }
             else
             {
-                gd_Unindatll.Visibility = Visibility.Visible;
+                gd_Uninstall.Visibility = Visibility.Visible;
                 gd_Unsetting.Visibility = Visibility.Hidden;
                 gd_Setting.Visibility = Visibility.Hidden;
                 execute_flag = false;
@@ -282,13 +282,13 @@ namespace BellaTo
 
                 if (!isReady)
                 {
-                    gd_Unindatll.Visibility = Visibility.Hidden;
+                    gd_Uninstall.Visibility = Visibility.Hidden;
                     gd_Unsetting.Visibility = Visibility.Visible;
                     gd_Setting.Visibility = Visibility.Hidden;
                 }
                 else
                 {
-                    gd_Unindatll.Visibility = Visibility.Hidden;
+                    gd_Uninstall.Visibility = Visibility.Hidden;
                     gd_Unsetting.Visibility = Visibility.Hidden;
                     gd_Setting.Visibility = Visibility.Visible;
                 }
@@ -300,13 +300,13 @@ namespace BellaTo
                 // keyPath and execute_Path again.
                 if (Exists_APP(Program_GUID))
                 {
-                    gd_Unindatll.Visibility = Visibility.Hidden;
+                    gd_Uninstall.Visibility = Visibility.Hidden;
                     gd_Unsetting.Visibility = Visibility.Visible;
                     gd_Setting.Visibility = Visibility.Hidden;
                 }
                 else
                 {
-                    gd_Unindatll.Visibility = Visibility.Visible;
+                    gd_Uninstall.Visibility = Visibility.Visible;
                     gd_Unsetting.Visibility = Visibility.Hidden;
                     gd_Setting.Visibility = Visibility.Hidden;
                 }
@@ -611,7 +611,7 @@ namespace BellaTo
                 else if (Exists_APP(Program_GUID) && !execute_flag)
                 {
                     execute_flag = true;
-                    gd_Unindatll.Visibility = Visibility.Hidden;
+                    gd_Uninstall.Visibility = Visibility.Hidden;
                     QueryAlririoDriveReady();
                     ProcessStartInfo info = new ProcessStartInfo();
                     info.FileName = execute_Path;
@@ -624,7 +624,7 @@ namespace BellaTo
                 else if (!Exists_APP(Program_GUID) && execute_flag)
                 {
                     execute_flag = false;
-                    gd_Unindatll.Visibility = Visibility.Visible;
+                    gd_Uninstall.Visibility = Visibility.Visible;
                     gd_Setting.Visibility = Visibility.Hidden;
                     gd_Unsetting.Visibility = Visibility.Hidden;
                     // Process.Start with a URL hands it to the shell, which opens the default

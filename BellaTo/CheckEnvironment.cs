@@ -366,7 +366,7 @@ namespace BellaTo
 
                     SID_IDENTIFIER_AUTHORITY NT_AUTHORITY = new SID_IDENTIFIER_AUTHORITY();
                     NT_AUTHORITY.value = new byte[6];
-                    NT_AUTHORITY.value[5] = 5;
+                    NT_AUTHORITY.value[5] = SECURITY_NT_AUTHORITY;
                     IntPtr pAdministratorsGroup = IntPtr.Zero;
                     // This builds S-1-5-32-544 from authority 5 and the sub-authorities 32 and
                     // 544.
@@ -398,7 +398,7 @@ namespace BellaTo
                                     Marshal.FreeHGlobal(TokenInformation);
                                     return true;
                                 }
-                                pSidAndAttribute = (IntPtr)(((IntPtr)pSidAndAttribute).ToInt64() + Marshal.SizeOf(typeof(SID_AND_ATTRIBUTES)));
+                                pSidAndAttribute = (IntPtr)(pSidAndAttribute.ToInt64() + Marshal.SizeOf(typeof(SID_AND_ATTRIBUTES)));
                             }
                         }
                     }

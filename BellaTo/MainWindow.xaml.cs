@@ -49,7 +49,7 @@ namespace BellaTo
         /// for the life of the process.
         /// </summary>
         private static Theme CurrentTheme = Theme.None;
-        private static Model CurrentModule = Model.None;
+        private static Model CurrentModel = Model.None;
 
         [System.Runtime.InteropServices.DllImport("user32.dll", EntryPoint = "FindWindow", SetLastError = true)]
         static extern IntPtr FindWindowByCaption(IntPtr ZeroOnly, string lpWindowName);
@@ -106,7 +106,7 @@ namespace BellaTo
                 this.btn_Setting.Style = (Style)System.Windows.Application.Current.FindResource("SettingSmall_Kitty");
                 this.btn_Close.Style = (Style)System.Windows.Application.Current.FindResource("CloseWindowSmall_Pink");
                 this.btn_Minimize.Style = (Style)System.Windows.Application.Current.FindResource("Minimize_Small_Pink");
-                this.gd_Copyrignt.Visibility = Visibility.Visible;
+                this.gd_Copyright.Visibility = Visibility.Visible;
             }
             else
             {
@@ -114,7 +114,7 @@ namespace BellaTo
                 this.btn_Setting.Style = (Style)System.Windows.Application.Current.FindResource("SettingSmall");
                 this.btn_Close.Style = (Style)System.Windows.Application.Current.FindResource("CloseWindowSmall");
                 this.btn_Minimize.Style = (Style)System.Windows.Application.Current.FindResource("Minimize_Small");
-                this.gd_Copyrignt.Visibility = Visibility.Hidden;
+                this.gd_Copyright.Visibility = Visibility.Hidden;
             }
 
             Model eModel = MainWindow.GetModel();
@@ -248,41 +248,41 @@ namespace BellaTo
         {
             try
             {
-                foreach (var tempPI in this._lPlugins)
+                foreach (var plugin in this._lPlugins)
                 {
-                    var pluginType = tempPI.GetPluginType();
+                    var pluginType = plugin.GetPluginType();
                     switch (pluginType)
                     {
                         case DorrilixSuitePlugin.PluginType.System:
-                            CreatePluginTile(tempPI, gd_LeftAll);
+                            CreatePluginTile(plugin, gd_LeftAll);
                             break;
                         case DorrilixSuitePlugin.PluginType.SmartControl:
-                            CreatePluginTile(tempPI, gd_MiddleUp);
+                            CreatePluginTile(plugin, gd_MiddleUp);
                             break;
                         case DorrilixSuitePlugin.PluginType.AlririoDrive:
                             if (MainWindow.GetModel() == Model.DorrilixOne)
-                                CreatePluginTile(tempPI, gd_RightUp);
+                                CreatePluginTile(plugin, gd_RightUp);
                             break;
                         case DorrilixSuitePlugin.PluginType.CareCenter:
                             if (MainWindow.GetModel() == Model.DorrilixOne)
-                                CreatePluginTile(tempPI, gd_MiddleDownLeft);
+                                CreatePluginTile(plugin, gd_MiddleDownLeft);
                             break;
                         case DorrilixSuitePlugin.PluginType.RAIDSetup:
                             if (MainWindow.GetModel() == Model.DorrilixOne)
-                                CreatePluginTile(tempPI, gd_middleDownRight); 
+                                CreatePluginTile(plugin, gd_middleDownRight); 
                             break;
                         case DorrilixSuitePlugin.PluginType.abMedia:
                         case DorrilixSuitePlugin.PluginType.abMusic:
                             if (MainWindow.GetModel() == Model.DorrilixOne)
-                                CreatePluginTile(tempPI, gd_RightDownLeft);
+                                CreatePluginTile(plugin, gd_RightDownLeft);
                             else
-                                CreatePluginTile(tempPI, gd_MiddleDownLeft);
+                                CreatePluginTile(plugin, gd_MiddleDownLeft);
                             break;
                         case DorrilixSuitePlugin.PluginType.abPhoto:
                             if (MainWindow.GetModel() == Model.DorrilixOne)
-                                CreatePluginTile(tempPI, gd_RightDownRight);
+                                CreatePluginTile(plugin, gd_RightDownRight);
                             else
-                                CreatePluginTile(tempPI, gd_middleDownRight);
+                                CreatePluginTile(plugin, gd_middleDownRight);
                             break;
                     }
                 }
@@ -554,12 +554,12 @@ namespace BellaTo
         {
             try
             {
-                var t = new NAMEDPIPE_COMMAND();
-                var block = new Byte[Marshal.SizeOf(t)];
+                var command = new NAMEDPIPE_COMMAND();
+                var block = new Byte[Marshal.SizeOf(command)];
                 NamedPipeServerStream namedPipeServerStream = (NamedPipeServerStream)iar.AsyncState;
                 namedPipeServerStream.EndWaitForConnection(iar);
                 namedPipeServerStream.Read(block, 0, block.Length);
-                t = BytesToStruct<NAMEDPIPE_COMMAND>(block);
+                command = BytesToStruct<NAMEDPIPE_COMMAND>(block);
                 block = null;
 
                 try
@@ -567,9 +567,9 @@ namespace BellaTo
                     // Only commands 1001 to 2999 go to SmartControl; others are read and dropped.
                     // A failure while forwarding is swallowed so the pipe still waits for the next
                     // client.
-                    if (t.Command > 1000 && t.Command < 3000)
+                    if (command.Command > 1000 && command.Command < 3000)
                     {
-                        SmartControlManager.Instance.SendNamePIPEData(t);
+                        SmartControlManager.Instance.SendNamePIPEData(command);
                     }
                 }
                 catch { }
@@ -600,11 +600,11 @@ namespace BellaTo
         /// </summary>
         internal static T BytesToStruct<T>(byte[] bytes)
         {
-            var stuff_size = bytes.Length;
-            var buffer = Marshal.AllocHGlobal(stuff_size);
+            var rawsize = bytes.Length;
+            var buffer = Marshal.AllocHGlobal(rawsize);
             try
             {
-                Marshal.Copy(bytes, 0, buffer, stuff_size);
+                Marshal.Copy(bytes, 0, buffer, rawsize);
                 return (T)Marshal.PtrToStructure(buffer, typeof(T));
             }
             catch (Exception ex)
@@ -693,10 +693,10 @@ namespace BellaTo
         /// </summary>
         public static Model GetModel()
         {
-            if (MainWindow.CurrentModule != Model.None)
-                return MainWindow.CurrentModule;
+            if (MainWindow.CurrentModel != Model.None)
+                return MainWindow.CurrentModel;
 
-            MainWindow.CurrentModule = Model.DorrilixOne;
+            MainWindow.CurrentModel = Model.DorrilixOne;
 
             object reg;
             // registery entry    
@@ -707,11 +707,11 @@ namespace BellaTo
             if (reg != null)
             {
                 if (Convert.ToString(reg).ToLower().CompareTo("s1-600") == 0)
-                    MainWindow.CurrentModule = Model.Bianco;
+                    MainWindow.CurrentModel = Model.Bianco;
                 else if (Convert.ToString(reg).ToLower().CompareTo("m1-601") == 0)
-                    MainWindow.CurrentModule = Model.Batman;
+                    MainWindow.CurrentModel = Model.Batman;
                 else if (Convert.ToString(reg).ToLower().CompareTo("m2-601") == 0)
-                    MainWindow.CurrentModule = Model.Superman;
+                    MainWindow.CurrentModel = Model.Superman;
             }
             else
             {
@@ -721,15 +721,15 @@ namespace BellaTo
                 if (reg != null)
                 {
                     if (Convert.ToString(reg).ToLower().CompareTo("s1-600") == 0)
-                        MainWindow.CurrentModule = Model.Bianco;
+                        MainWindow.CurrentModel = Model.Bianco;
                     else if (Convert.ToString(reg).ToLower().CompareTo("m1-601") == 0)
-                        MainWindow.CurrentModule = Model.Batman;
+                        MainWindow.CurrentModel = Model.Batman;
                     else if (Convert.ToString(reg).ToLower().CompareTo("m2-601") == 0)
-                        MainWindow.CurrentModule = Model.Superman;
+                        MainWindow.CurrentModel = Model.Superman;
                 }
             }
 
-            return MainWindow.CurrentModule;
+            return MainWindow.CurrentModel;
         }
     }
 }

@@ -78,7 +78,7 @@ namespace BellaTo
                 strModuleName.Text = SettingCommon.MODELNAME;
 
                 Theme theme = MainWindow.GetTheme();
-                if (theme == (Theme.HelloKitty))
+                if (theme == Theme.HelloKitty)
                 {
                     img_Right.Style = (Style)Application.Current.FindResource("SmartControlTileRightArrow_pink");
                     img_Left.Style = (Style)Application.Current.FindResource("SmartControlTileLeftArrow_pink");
@@ -205,7 +205,7 @@ namespace BellaTo
         private string _strMUISCPage1 = string.Empty;
         private string _strMUISCPage2 = string.Empty;
         private string _strMUISCPage3 = string.Empty;
-        private string _strDiconnected = string.Empty;
+        private string _strDisconnected = string.Empty;
         private string _strConnected = string.Empty;
 
         public void InitMUI()
@@ -218,7 +218,7 @@ namespace BellaTo
                 string strMUISmartControlPageTitle = Application.Current.FindResource(strMUISCPageTitle) as string;
                 this.tb_Title.Text = (SettingCommon.APPLICATIONNAME + " " + strMUISmartControlPageTitle );
                 _strConnected = Application.Current.FindResource("MUI_Connected") as string;
-                _strDiconnected = Application.Current.FindResource("MUI_Disconnected") as string;
+                _strDisconnected = Application.Current.FindResource("MUI_Disconnected") as string;
 
                 //  Smart Control Tiles
                 //  #CS1
@@ -322,7 +322,7 @@ namespace BellaTo
                 _pShiftTile = new ShiftTile();
 
                 Theme theme = MainWindow.GetTheme();
-                if (theme == (Theme.HelloKitty))
+                if (theme == Theme.HelloKitty)
                 {
                     // new TimeSpan(0,0,0,1) takes days, hours, minutes, seconds, so it is one
                     // second; new TimeSpan(0,0,5) takes hours, minutes, seconds, so it is five
@@ -445,7 +445,7 @@ namespace BellaTo
             if (this.CurrentMsg != type)
             {
                 this.CurrentMsg = type;
-                Thickness converter = this.btn_TurnOnBT.Margin;
+                Thickness margin = this.btn_TurnOnBT.Margin;
                 switch (type)
                 {
                     case BlueToothStatus._BT_MESSAGE_TYPE_.discover_off:
@@ -454,8 +454,8 @@ namespace BellaTo
                         ButtonAgreeString = "MUI_MakeVisible";
                         // With Cancel shown, the agree button sits 9 from the right edge and
                         // Cancel sits at 110 to its left; without Cancel it moves to 55.
-                        converter.Right = 9;
-                        this.btn_TurnOnBT.Margin = converter;
+                        margin.Right = 9;
+                        this.btn_TurnOnBT.Margin = margin;
                         this.btn_Cancel.Visibility = Visibility.Visible;
                         break;
                     case BlueToothStatus._BT_MESSAGE_TYPE_.bt_off:
@@ -463,16 +463,16 @@ namespace BellaTo
                         WarningTitle = "MUI_BTRequired";
                         ButtonAgreeString = "MUI_TurnOn";
                         // The bt_off and both_off panels offer no Cancel button.
-                        converter.Right = 55;
-                        this.btn_TurnOnBT.Margin = converter;
+                        margin.Right = 55;
+                        this.btn_TurnOnBT.Margin = margin;
                         this.btn_Cancel.Visibility = Visibility.Collapsed;
                         break;
                     case BlueToothStatus._BT_MESSAGE_TYPE_.both_off:
                         WarningString = "MUI_BTRequiredDesc1";
                         WarningTitle = "MUI_BTRequired";
                         ButtonAgreeString = "MUI_TurnOn";
-                        converter.Right = 55;
-                        this.btn_TurnOnBT.Margin = converter;
+                        margin.Right = 55;
+                        this.btn_TurnOnBT.Margin = margin;
                         this.btn_Cancel.Visibility = Visibility.Collapsed;
                         break;
                     default: break;
@@ -490,35 +490,35 @@ namespace BellaTo
         /// any letter case picks the _on style and returns true; any other value picks _off and
         /// returns false. A missing style is swallowed and the image keeps its previous style.
         /// </summary>
-        private Boolean ModifyStatusValue(Image _Imageobject, String _strNamepipeGetValue, String _strResoureName)
+        private Boolean ModifyStatusValue(Image _Imageobject, String _strNamepipeGetValue, String _strResourceName)
         {
-            Boolean _bModifyValeu = true;
+            Boolean _bModifyValue = true;
 
             Application.Current.Dispatcher.Invoke(
                         new Action(() =>
                         {
                             if (String.Compare(_strNamepipeGetValue, "true", true) == 0)
                             {
-                                try { _Imageobject.Style = (Style)this.FindResource(_strResoureName + "_on"); }
+                                try { _Imageobject.Style = (Style)this.FindResource(_strResourceName + "_on"); }
                                 catch { }
-                                _bModifyValeu = true;
+                                _bModifyValue = true;
                             }
                             else
                             {
-                                try { _Imageobject.Style = (Style)this.FindResource(_strResoureName + "_off"); }
+                                try { _Imageobject.Style = (Style)this.FindResource(_strResourceName + "_off"); }
                                 catch { }
-                                _bModifyValeu = false;
+                                _bModifyValue = false;
                             }
                         }
                         )
                     );
 
-            return _bModifyValeu;
+            return _bModifyValue;
         }
 
         private Boolean ModifyStatusValue(NAMEDPIPE_COMMAND infodata)
         {
-            Boolean _bModifyValeu = true;
+            Boolean _bModifyValue = true;
 
             Application.Current.Dispatcher.Invoke(
                         new Action(() =>
@@ -555,7 +555,7 @@ namespace BellaTo
                             if (_pBTStatus._FirstRun && _pBTStatus.EnabledStatus != -1 && _pBTStatus.DiscoverStatus != -1)
                             {
                                 _pBTStatus._FirstRun = false;
-                                _bModifyValeu = false;
+                                _bModifyValue = false;
                             }
 
                             if (!_pBTStatus._FirstRun)
@@ -615,35 +615,35 @@ namespace BellaTo
                         )
                     );
 
-            return _bModifyValeu;
+            return _bModifyValue;
         }
 
         private void UpdateInfo(NAMEDPIPE_COMMAND infodata)
         {
-            Boolean _bModifyValeu = false;
+            Boolean _bModifyValue = false;
 
             Theme theme = MainWindow.GetTheme();
-            if (theme == (Theme.HelloKitty))
+            if (theme == Theme.HelloKitty)
             {
                 this.ModifyStatusValue(this.img_RemoteLogo, infodata.Data, "Remote_HelloKitty");
                 // Only the sync image's result decides the connected or disconnected text; both
                 // calls get the same data, so they agree.
-                _bModifyValeu = this.ModifyStatusValue(this.img_Sync, infodata.Data, "Connect_HelloKitty");
+                _bModifyValue = this.ModifyStatusValue(this.img_Sync, infodata.Data, "Connect_HelloKitty");
             }
             else
             {
                 this.ModifyStatusValue(this.img_RemoteLogo, infodata.Data, "Remote");
-                _bModifyValeu = this.ModifyStatusValue(this.img_Sync, infodata.Data, "Connect");
+                _bModifyValue = this.ModifyStatusValue(this.img_Sync, infodata.Data, "Connect");
             }
 
-            if (_bModifyValeu == false)
+            if (_bModifyValue == false)
             {
                 Application.Current.Dispatcher.Invoke(
                 new Action(() =>
                 {
                     // Disconnected also clears the remote device name.
                     this.strRemoteDevice.Text = "";
-                    this.tb_ConnectStatus.Text = _strDiconnected;
+                    this.tb_ConnectStatus.Text = _strDisconnected;
                     BrushConverter brush = new BrushConverter();
                     this.tb_ConnectStatus.Foreground = (Brush)brush.ConvertFrom("#414042");
                 }
@@ -657,8 +657,7 @@ namespace BellaTo
                     {
                         this.tb_ConnectStatus.Text = _strConnected;
 
-                        Theme theme1 = MainWindow.GetTheme();
-                        if (theme1 == (Theme.HelloKitty))
+                        if (theme == Theme.HelloKitty)
                         {
                             BrushConverter brush = new BrushConverter();
                             // "#f49cc3" is RGB 244,156,195 and "#85b33f" is 133,179,63, the same
@@ -687,7 +686,7 @@ namespace BellaTo
             if (infodata.Command == SettingCommon._iDeviceStatus)
             {
                 Theme theme = MainWindow.GetTheme();
-                if (theme == (Theme.HelloKitty))
+                if (theme == Theme.HelloKitty)
                 {
                     this.ModifyStatusValue(this.img_DorrilixLogo, infodata.Data, "Dorrilix_HelloKitty");
                 }
