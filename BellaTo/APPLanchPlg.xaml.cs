@@ -508,17 +508,17 @@ namespace BellaTo
 
                 //32:20 OS, 64:20,32 OS
                 regKey = Registry.LocalMachine.OpenSubKey(regKeyPath);
-                string findFilePath = @"SOFTWARE\Wow6432Node\Microsoft\Windows\CurrentVersion\Uninstall";
+                string alternativeKeyPath = @"SOFTWARE\Wow6432Node\Microsoft\Windows\CurrentVersion\Uninstall";
                 if (regKey.GetSubKeyNames().Contains(GUID))
                 {
                     checkflag = true;
                 }
                 else
                 {
-                    regKey = Registry.LocalMachine.OpenSubKey(findFilePath);
+                    regKey = Registry.LocalMachine.OpenSubKey(alternativeKeyPath);
                     if (regKey.GetSubKeyNames().Contains(GUID))
                     {
-                        regKeyPath = findFilePath;
+                        regKeyPath = alternativeKeyPath;
                         checkflag = true;
                     }
                 }
@@ -527,17 +527,17 @@ namespace BellaTo
             {
                 //32:96,120,144 OS
                 regKey = Registry.LocalMachine.OpenSubKey(regKeyPath);
-                string findFilePath = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall";
+                string alternativeKeyPath = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall";
                 if (regKey.GetSubKeyNames().Contains(GUID))
                 {
                     checkflag = true;
                 }
                 else
                 {
-                    regKey = Registry.LocalMachine.OpenSubKey(findFilePath);
+                    regKey = Registry.LocalMachine.OpenSubKey(alternativeKeyPath);
                     if (regKey.GetSubKeyNames().Contains(GUID))
                     {
-                        regKeyPath = findFilePath;
+                        regKeyPath = alternativeKeyPath;
                         checkflag = true;
                     }
                 }
@@ -549,8 +549,8 @@ namespace BellaTo
                 regKey = Registry.LocalMachine.OpenSubKey(regKeyPath);
                 if (regKey.GetValueNames().Contains("DisplayName"))
                 {
-                    string regExePath = @"HKEY_LOCAL_MACHINE\" + regKeyPath;
-                    displayname = Convert.ToString(Registry.GetValue(regExePath, "DisplayName", RegistryValueKind.String));
+                    string fullKeyPath = @"HKEY_LOCAL_MACHINE\" + regKeyPath;
+                    displayname = Convert.ToString(Registry.GetValue(fullKeyPath, "DisplayName", RegistryValueKind.String));
                 }
             }
             return displayname.ToLower();

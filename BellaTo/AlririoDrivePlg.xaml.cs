@@ -43,8 +43,8 @@ namespace BellaTo
             // execute_URL null.
             try
             {
-                RegistryKey rk2 = Registry.LocalMachine.OpenSubKey(strRegPath);  
-                if (rk2.GetValueNames().Contains<string>("DriveURL"))
+                RegistryKey uninstallKey = Registry.LocalMachine.OpenSubKey(strRegPath);  
+                if (uninstallKey.GetValueNames().Contains<string>("DriveURL"))
                 {
                     execute_URL = Convert.ToString(Registry.GetValue(reg, "DriveURL", RegistryValueKind.String));
                     LogDebug.Log.i("[AlririoDrivePlg] Alririo Drive URL: " + execute_URL);                   
@@ -108,7 +108,7 @@ namespace BellaTo
         private string execute_Path;
         private string execute_Folder;
 
-        private List<AlririoDrivePlgInfo> _lSCTiles = new List<AlririoDrivePlgInfo>();
+        private List<AlririoDrivePlgInfo> _lTiles = new List<AlririoDrivePlgInfo>();
         private ShiftTile _pShiftTile;
 
         /// <summary>
@@ -382,12 +382,12 @@ namespace BellaTo
                 tempTxt3 = tempTxt3.Replace("%Dorrilix One%", SettingCommon.MODELNAME);
 
                 // Cleared so that a repeated call does not duplicate tiles.
-                _lSCTiles.Clear();
-                _lSCTiles.Add(new AlririoDrivePlgInfo(tempTxt1, "AlririoDriveTile1", AlririoDriveManager.AlririoDriveTiles.FirstPage, this, execute_URL));
-                _lSCTiles.Add(new AlririoDrivePlgInfo(tempTxt2, "AlririoDriveTile2", AlririoDriveManager.AlririoDriveTiles.SecondPage, this, null));
-                _lSCTiles.Add(new AlririoDrivePlgInfo(tempTxt3, "AlririoDriveTile3", AlririoDriveManager.AlririoDriveTiles.ThirdPage, this, null));
+                _lTiles.Clear();
+                _lTiles.Add(new AlririoDrivePlgInfo(tempTxt1, "AlririoDriveTile1", AlririoDriveManager.AlririoDriveTiles.FirstPage, this, execute_URL));
+                _lTiles.Add(new AlririoDrivePlgInfo(tempTxt2, "AlririoDriveTile2", AlririoDriveManager.AlririoDriveTiles.SecondPage, this, null));
+                _lTiles.Add(new AlririoDrivePlgInfo(tempTxt3, "AlririoDriveTile3", AlririoDriveManager.AlririoDriveTiles.ThirdPage, this, null));
 
-                gd_InfoTile.Children.Add(_lSCTiles[0]);
+                gd_InfoTile.Children.Add(_lTiles[0]);
 
                 StartShiftTile();
             }
@@ -406,9 +406,9 @@ namespace BellaTo
                 _pShiftTile = new ShiftTile();
                 _pShiftTile.Initialize(gd_InfoTile, new TimeSpan(0, 0, 0, 1), new TimeSpan(0, 0, 5), "img_PageOn_Blue");
 
-                foreach (AlririoDrivePlgInfo sc in _lSCTiles)
+                foreach (AlririoDrivePlgInfo tile in _lTiles)
                 {
-                    _pShiftTile.Add(sc);
+                    _pShiftTile.Add(tile);
                 }
                 _pShiftTile.StartTileShift();
             }
@@ -440,7 +440,7 @@ namespace BellaTo
         /// </summary>
         public bool Exists_APP(string GUID)
         {
-            string myKeyValue;
+            string alternativeKeyPath;
             bool flag = false;
             if (GUID == null)
             {
@@ -450,17 +450,17 @@ namespace BellaTo
             try
             {
                 RegistryKey hookKey = Registry.LocalMachine.OpenSubKey(keyPath);
-                myKeyValue = @"SOFTWARE\Wow6432Node\Microsoft\Windows\CurrentVersion\Uninstall";
+                alternativeKeyPath = @"SOFTWARE\Wow6432Node\Microsoft\Windows\CurrentVersion\Uninstall";
                 if (hookKey.GetSubKeyNames().Contains(GUID))
                 {
                     flag = true;
                 }
                 else
                 {
-                    RegistryKey ckey = Registry.LocalMachine.OpenSubKey(myKeyValue);
+                    RegistryKey ckey = Registry.LocalMachine.OpenSubKey(alternativeKeyPath);
                     if (ckey.GetSubKeyNames().Contains(GUID))
                     {
-                        keyPath = myKeyValue;
+                        keyPath = alternativeKeyPath;
                         flag = true;
                     }
                 }
@@ -471,17 +471,17 @@ namespace BellaTo
                 // repeated with the native path as the alternative, and an exception here reaches
                 // the caller.
                 RegistryKey hookKey = Registry.LocalMachine.OpenSubKey(keyPath);
-                myKeyValue = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall";
+                alternativeKeyPath = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall";
                 if (hookKey.GetSubKeyNames().Contains(GUID))
                 {
                     flag = true;
                 }
                 else
                 {
-                    RegistryKey ckey = Registry.LocalMachine.OpenSubKey(myKeyValue);
+                    RegistryKey ckey = Registry.LocalMachine.OpenSubKey(alternativeKeyPath);
                     if (ckey.GetSubKeyNames().Contains(GUID))
                     {
-                        keyPath = myKeyValue;
+                        keyPath = alternativeKeyPath;
                         flag = true;
                     }
                 }
@@ -506,14 +506,14 @@ namespace BellaTo
 
         private string Get_EXE_Path()
         {
-            string keyboardPath = keyPath + @"\" + Program_GUID;
-            string reg = @"HKEY_LOCAL_MACHINE\" + keyboardPath;
+            string uninstallKeyPath = keyPath + @"\" + Program_GUID;
+            string reg = @"HKEY_LOCAL_MACHINE\" + uninstallKeyPath;
             string return_str = string.Empty;
 
             try
             {
 
-                if (Registry.LocalMachine.OpenSubKey(keyboardPath).GetValueNames().Contains<string>("DisplayIcon"))
+                if (Registry.LocalMachine.OpenSubKey(uninstallKeyPath).GetValueNames().Contains<string>("DisplayIcon"))
                 {
                     return_str = Convert.ToString(Registry.GetValue(reg, "DisplayIcon", RegistryValueKind.String));
                 }

@@ -45,8 +45,8 @@ namespace BellaTo
                     int endIndex = index + 5;
                     // Without the placeholder, IndexOf gives -1 and Substring throws. The catch
                     // then leaves the text block empty.
-                    string startY_string = _strDescription.Substring(0, index);
-                    tb_Description.Inlines.Add(startY_string);
+                    string leadingText = _strDescription.Substring(0, index);
+                    tb_Description.Inlines.Add(leadingText);
                     Hyperlink hyperlink = new Hyperlink();
                     // An invalid URL throws here, after the leading text was added. The panel then
                     // shows only that text.
@@ -56,8 +56,8 @@ namespace BellaTo
                     hyperlink.Inlines.Add(_strURL.ToString());
                     tb_Description.Inlines.Add(hyperlink);
 
-                    string endY_string = _strDescription.Substring(endIndex);
-                    tb_Description.Inlines.Add(endY_string);
+                    string trailingText = _strDescription.Substring(endIndex);
+                    tb_Description.Inlines.Add(trailingText);
                 }
             }
             catch

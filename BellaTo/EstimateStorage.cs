@@ -86,7 +86,7 @@ namespace BellaTo
 		{
 			GetStorageInfo();
 			// No fixed drive read means no total, and then nothing is occupied.
-			OccupyPercent = TotalSize > 0 ? ((double)OccupySize / (double)TotalSize) * 100 : 0;
+			OccupyPercent = TotalSize > 0 ? ((double)OccupySize / TotalSize) * 100 : 0;
 
 		}
 		#endregion

@@ -26,8 +26,8 @@ namespace BellaTo
 				this.FlowDirection = FlowDirection.RightToLeft;
 			}
 			// The theme is read only here, so an open window keeps the styles it was created with.
-			Theme NowState = MainWindow.GetTheme();
-			if (NowState == Theme.HelloKitty)
+			Theme theme = MainWindow.GetTheme();
+			if (theme == Theme.HelloKitty)
 			{
 				this.Background = (Brush)this.FindResource("img_LoadingWndBG_HelloKitty");
 

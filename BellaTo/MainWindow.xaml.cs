@@ -143,7 +143,7 @@ namespace BellaTo
                     break;
             }
             // Set after the model check so Lite models show the Lite name.
-            this.Title.Text = SettingCommon.APPLICATIONNAME;
+            this.tb_Title.Text = SettingCommon.APPLICATIONNAME;
             #endregion
 
             // Only computes ScaleRate; Window_Loaded applies it.

@@ -99,13 +99,13 @@ namespace BellaTo
         {
             sp_PinCode.Visibility = Visibility.Hidden;
             sp_SuccessPair.Visibility = Visibility.Visible;
-            var storyboard = new DoubleAnimation();
-            storyboard.BeginTime = TimeSpan.FromSeconds(4);
-            storyboard.Duration = TimeSpan.FromSeconds(1.5);
-            storyboard.From = 1;
-            storyboard.To = 0;
-            storyboard.Completed += OnAnimationComplete;
-            BeginAnimation(Window.OpacityProperty, storyboard);
+            var fadeOut = new DoubleAnimation();
+            fadeOut.BeginTime = TimeSpan.FromSeconds(4);
+            fadeOut.Duration = TimeSpan.FromSeconds(1.5);
+            fadeOut.From = 1;
+            fadeOut.To = 0;
+            fadeOut.Completed += OnAnimationComplete;
+            BeginAnimation(Window.OpacityProperty, fadeOut);
         }
 
         private void OnAnimationComplete(object sender, EventArgs eventArgs)
@@ -131,7 +131,7 @@ namespace BellaTo
                     System.Environment.Exit(0);
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                
             }

@@ -12,7 +12,7 @@ namespace BellaTo
     public partial class WaitingAnimation : UserControl
     {
         /// <summary>
-        /// Each style maps to one image brush resource in the switch of WaitingAnimation_2, so a
+        /// Each style maps to one image brush resource in the switch of StartAnimation, so a
         /// new style needs both a case there and a matching resource.
         /// </summary>
         public enum WattingStyle
@@ -58,7 +58,7 @@ namespace BellaTo
         /// image is high. The control shows one frame, and the timer slides the strip left one
         /// frame per tick.
         /// </summary>
-        public void WaitingAnimation_2(WattingStyle Style)
+        public void StartAnimation(WattingStyle Style)
         {
             _gd_TranBox = new Grid();
             Grid origin = new Grid();
@@ -130,7 +130,7 @@ namespace BellaTo
         {
             if (_gd_TranBox == null)
             {
-                WaitingAnimation_2(_Type);
+                StartAnimation(_Type);
             }
             else if (_timer != null)
             {
