@@ -11,9 +11,9 @@ namespace BellaTo
         private static Object _pInstanceLock = new Object();
 
         /// <summary>
-        /// P20160919-03068 _pAlririoDrivelPlg
+        /// P20160919-03068 _pAlririoDrivePlg
         /// </summary>
-        private AlririoDrivePlg _pAlririoDrivelPlg = null;
+        private AlririoDrivePlg _pAlririoDrivePlg = null;
         public static AlririoDriveManager Instance
         {
             get
@@ -48,11 +48,11 @@ namespace BellaTo
         {
             // The drive page is created on first request and then reused. If construction throws,
             // the error is logged, null is returned, and a later call tries again.
-            if (_pAlririoDrivelPlg == null)
+            if (_pAlririoDrivePlg == null)
             {
                 try
                 {
-                    _pAlririoDrivelPlg = new AlririoDrivePlg();
+                    _pAlririoDrivePlg = new AlririoDrivePlg();
                 }
                 catch (Exception ex)
                 {
@@ -60,7 +60,7 @@ namespace BellaTo
                 }
             }
 
-            return _pAlririoDrivelPlg;
+            return _pAlririoDrivePlg;
         }
 
         /// <summary>
@@ -79,7 +79,7 @@ namespace BellaTo
             // Exceptions from releasing the page are logged and not rethrown, so callers continue.
             try
             {
-                _pAlririoDrivelPlg.Release();
+                _pAlririoDrivePlg.Release();
             }
             catch (Exception ex)
             {
