@@ -269,7 +269,7 @@ namespace CommTools
 		/// Hides the base enumerator; only code typed as IniTable sees this filtered view, which is
 		/// why WriteToFile walks _dic directly.
 		/// </summary>
-		public new IEnumerator<KeyValuePair<string, KeyValuePairs>> GetEnumerator()
+		public IEnumerator<KeyValuePair<string, KeyValuePairs>> GetEnumerator()
 		{
 			return _dic.Where(section => IsValidSection(section)).GetEnumerator();
 		}
